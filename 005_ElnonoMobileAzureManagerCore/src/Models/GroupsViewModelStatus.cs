@@ -1,0 +1,12 @@
+namespace Elnono.MobileAzureManager.Core.Models
+{
+    /// <summary>
+    /// Default is 0, the mode used when none is set.
+    /// </summary>
+    public enum GroupsViewModelStatus
+    {
+        Default,
+        Selection,
+        NewGroup
+    }
+}

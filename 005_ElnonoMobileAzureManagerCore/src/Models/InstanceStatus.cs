@@ -1,0 +1,27 @@
+namespace Elnono.MobileAzureManager.Core.Models
+{
+    /// <summary>
+    /// Member names follow the service's instance states, so renaming them will break matching.
+    /// </summary>
+    public enum InstanceStatus
+    {
+        Unknown,
+        CreatingVM,
+        StartingVM,
+        CreatingRole,
+        StartingRole,
+        ReadyRole,
+        BusyRole,
+        StoppingRole,
+        StoppingVM,
+        DeletingVM,
+        StoppedVM,
+        RestartingRole,
+        CyclingRole,
+        FailedStartingRole,
+        FailedStartingVM,
+        UnresponsiveRole,
+        StoppedDeallocated,
+        Preparing
+    }
+}

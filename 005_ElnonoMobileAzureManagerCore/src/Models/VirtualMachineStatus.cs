@@ -1,0 +1,15 @@
+namespace Elnono.MobileAzureManager.Core.Models
+{
+    /// <summary>
+    /// Unknown is 0 and so is the default.
+    /// </summary>
+    public enum VirtualMachineStatus
+    {
+        Unknown,
+        Starting,
+        Started,
+        Stopping,
+        Stopped,
+        Warning
+    }
+}

@@ -1,0 +1,13 @@
+namespace Elnono.MobileAzureManager.Core.ViewModels
+{
+    /// <summary>
+    /// Default is 0 and so is the default mode.
+    /// </summary>
+    public enum WebSitesListViewModelMode
+    {
+        Default,
+        EmptyList,
+        SelectSortKey,
+        Selection,
+    }
+}
