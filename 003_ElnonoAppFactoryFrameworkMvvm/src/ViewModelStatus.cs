@@ -11,6 +11,24 @@ namespace Elnono.AppFactory.Framework.Mvvm
         /// Loading that covers the whole screen.
         /// </summary>
         FullScreenLoading = 2,
-        Invalid = 3
+        Invalid = 3,
+        Resetting = 4,
+        Error = 5,
+        RefreshStarted = 6,
+        // Other names the callers use for the members above.
+        IsIdle = None,
+        Defaut = None,
+        Nothing = None,
+        Normal = None,
+        Ok = None,
+        Ready = None,
+        Standby = None,
+        Available = None,
+        Completed = None,
+        ViewModelLoaded = None,
+        IsLoading = Loading,
+        Busy = Loading,
+        IsBusy = Loading,
+        InitializeStarted = FullScreenLoading
     }
 }

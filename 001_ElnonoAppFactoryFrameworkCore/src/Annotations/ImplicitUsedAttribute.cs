@@ -2,6 +2,14 @@ using System;
 
 namespace Elnono.AppFactory.Framework.Core.Annotations
 {
+    /// <summary>
+    /// Marks an attribute whose targets are considered used implicitly.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class MeansImplicitUseAttribute : Attribute
+    {
+    }
+
     [Flags]
     public enum ImplicitUseKindFlags
     {

@@ -9,6 +9,8 @@ namespace Elnono.AppFactory.Framework.Core.Diagnostics
         Information,
         Warning,
         Error,
-        Critical
+        Critical,
+        // Another name the callers use for the member above.
+        Info = Information
     }
 }

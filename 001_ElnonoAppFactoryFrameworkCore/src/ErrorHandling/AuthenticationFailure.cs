@@ -14,6 +14,15 @@ namespace Elnono.AppFactory.Framework.Core.ErrorHandling
 
         InsufficientRights,
 
-        ForbiddenRequest
+        ForbiddenRequest,
+        NotAuthenticated,
+        InvalidUsername,
+        NoCertificateFound,
+        // Other names the callers use for the members above.
+        ProxyAuthenticationRequired = MissingProxyCredentials,
+        Forbidden = ForbiddenRequest,
+        NotAuthorized = InsufficientRights,
+        WrongCredentials = NotAuthenticated,
+        InvalidCredentials = NotAuthenticated
     }
 }

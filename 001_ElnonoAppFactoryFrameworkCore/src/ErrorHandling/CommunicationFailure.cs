@@ -14,6 +14,32 @@ namespace Elnono.AppFactory.Framework.Core.ErrorHandling
         NoConnectionAvailable,
         Conflict,
         Timeout,
-        NetworkIssue
+        NetworkIssue,
+        ConnectionFailed,
+        ConnectionServiceNotAvailable,
+        ExternalResourceNotAvailable,
+        InvalidOperation,
+        NoConnectionToQbert,
+        NotFound404,
+        RequestFailed,
+        ServerError,
+        ServiceTransmissionFailure,
+        Unauthorized,
+        VpnCredentialsNotFound,
+        VpnNotSupportedBySimulator,
+        // Other names the callers use for the members above.
+        ConflictResponse = Conflict,
+        ConflictingResults = Conflict,
+        Duplicate = Conflict,
+        ConnectionFailure = ConnectionFailed,
+        InvalidResponseReceived = UnexpectedAnswerFromService,
+        MessageCorruptOrMalformed = UnexpectedAnswerFromService,
+        ParseResponse = UnexpectedAnswerFromService,
+        NetworkNotAvailable = NoConnectionAvailable,
+        NoInternet = NoConnectionAvailable,
+        NoInternetAccess = NoConnectionAvailable,
+        NoInternetConnection = NoConnectionAvailable,
+        NotConnectedToInternet = NoConnectionAvailable,
+        ServerSideError = ServerError
     }
 }

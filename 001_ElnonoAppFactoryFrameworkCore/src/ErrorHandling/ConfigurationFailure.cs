@@ -11,6 +11,11 @@ namespace Elnono.AppFactory.Framework.Core.ErrorHandling
         InvalidServiceUrl,
         InvalidProxy,
         CredentialsNotValid,
-        DefaultCredentialsNotValid
+        DefaultCredentialsNotValid,
+        MissingParameter,
+        MissingSslCertificate,
+        NotFound,
+        // Another name the callers use for the member above.
+        ServiceNotFound = NotFound
     }
 }

@@ -8,6 +8,8 @@ namespace Elnono.AppFactory.Framework.Core.ErrorHandling
     public enum DataFailure
     {
         DataIsExpired,
-        DataNotFound
+        DataNotFound,
+        // Another name the callers use for the member above.
+        NotFound = DataNotFound
     }
 }
