@@ -1,7 +1,6 @@
 using Cirrious.CrossCore.IoC;
 using Cirrious.MvvmCross.ViewModels;
 using Elnono.AppFactory.Framework.Core.Http;
-using Elnono.AppFactory.Framework.Mvvm.ViewModel.Signal;
 using Elnono.MobileAzureManager.Core.ViewModels;
 
 namespace Elnono.MobileAzureManager.Core

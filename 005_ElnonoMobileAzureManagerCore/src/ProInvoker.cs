@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Elnono.AppFactory.Framework.Core;
-using Elnono.AppFactory.Framework.Core.Dalveno;
+using static Elnono.AppFactory.Framework.Core.Dalveno;
 using Elnono.AppFactory.Framework.Core.Provider;
 using Cirrious.CrossCore;
 using Cirrious.CrossCore.Core;
@@ -42,7 +42,7 @@ namespace Elnono.MobileAzureManager.Core
         /// only when the service reports pro ownership afterwards. Errors are handled here and
         /// never propagate to the caller.
         /// </summary>
-        private static async Task<bool> ShowPurchasePrompt(ResourceKey customMessageKey = null)
+        private static async Task<bool> ShowPurchasePrompt(ResourceKey customMessageKey = default(ResourceKey))
         {
             Func<Task> action = null;
             var exception = default(Exception);

@@ -107,6 +107,8 @@ namespace Cirrious.CrossCore.Core
 
     public abstract class MvxMainThreadDispatchingObject
     {
+        protected IMvxMainThreadDispatcher Dispatcher => MvxSingleton<IMvxMainThreadDispatcher>.Instance;
+
         protected void InvokeOnMainThread(Action action)
         {
             var dispatcher = MvxSingleton<IMvxMainThreadDispatcher>.Instance;

@@ -1,5 +1,5 @@
 using System;
-using Elnono.AppFactory.Framework.Core.Dalveno;
+using static Elnono.AppFactory.Framework.Core.Dalveno;
 
 namespace Elnono.MobileAzureManager.Core.Analytics
 {

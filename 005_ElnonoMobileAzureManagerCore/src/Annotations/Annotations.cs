@@ -1,4 +1,5 @@
 using System;
+using Elnono.AppFactory.Framework.Core.Annotations;
 
 #pragma warning disable 1591
 

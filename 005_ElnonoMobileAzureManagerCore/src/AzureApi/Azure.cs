@@ -16,9 +16,12 @@ namespace Elnono.MobileAzureManager.Core.AzureApi
         public const string DefaultNamespace = "http://schemas.microsoft.com/windowsazure";
 
         /// <summary>
-        /// Base URL of the Azure management service.
+        /// Base URL of the Azure management service; env MAM_SERVICE_URL points it at another host.
         /// </summary>
-        public const string ServiceUrl = "https://management.core.windows.net/";
+        public static string ServiceUrl
+        {
+            get { return System.Environment.GetEnvironmentVariable("MAM_SERVICE_URL") ?? "https://management.core.windows.net/"; }
+        }
 
         /// <summary>
         /// Version of the Azure management API.

@@ -4,11 +4,10 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
 using Elnono.AppFactory.Framework.Core.ErrorHandling;
-using Elnono.AppFactory.Framework.Core.Dalveno;
+using static Elnono.AppFactory.Framework.Core.Dalveno;
 using Elnono.MobileAzureManager.Core.AzureApi.Dtos;
 using Elnono.MobileAzureManager.Core.AzureApi.Messages;
 using Elnono.MobileAzureManager.Core.RestApi;
-using Tracker = Elnono.AppFactory.Framework.Core.Dalveno.Tracker;
 
 
 namespace Elnono.MobileAzureManager.Core.AzureApi

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Elnono.AppFactory.Framework.Core.ErrorHandling;
-using Elnono.AppFactory.Framework.Core.Dalveno;
+using static Elnono.AppFactory.Framework.Core.Dalveno;
 using Elnono.MobileAzureManager.Core.AzureApi;
 using Elnono.MobileAzureManager.Core.AzureApi.Dtos;
 using Elnono.MobileAzureManager.Core.AzureApi.Messages;
@@ -65,7 +65,7 @@ namespace Elnono.MobileAzureManager.Core.AzureApi
                 {
                     // The callback runs only for successful responses, so continuationToken is
                     // updated only after a page actually succeeded.
-                    var azureResponse = await GetRedirectedContinuedResponseAsync(
+                    var azureResponse = await GetRedirectedContinuedResponseAsync<TAzureServiceResponse>(
                         restClient,
                         restRequest,
                         cancelToken,

@@ -23,6 +23,7 @@ namespace Elnono.MobileAzureManager.Core.Messages
             Type = type;
         }
 
+#if UNBUILT // the top-level LicenseChangedMessageType (LicenseChangedMessageType.cs) is the one built; every publisher and subscriber uses it
         /// <summary>
         /// A nested enum, so outside this class it is written
         /// LicenseChangedMessage.LicenseChangedMessageType.
@@ -35,5 +36,6 @@ namespace Elnono.MobileAzureManager.Core.Messages
             ProVersionBought, 
             Paused
         }
+#endif
     }
 }

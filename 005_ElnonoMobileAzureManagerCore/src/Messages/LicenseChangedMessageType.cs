@@ -28,5 +28,13 @@ namespace Elnono.MobileAzureManager.Core.Messages
       /// A voucher has been redeemed.
       /// </summary>
       , VoucherRedeemed
+      // Other names the callers use for the members above.
+      , FreeFirstStart = TrialStarted
+      , TightExpired = TrialEnded
+      , FreeRestart = TrialRestarted
+      , Bought = ProVersionBought
+      , ProVersion = ProVersionBought
+      , ProVersionVoucher = VoucherRedeemed
+      , RefundedOrCanceled = VoucherRedeemed
     }
 }

@@ -13,6 +13,8 @@ namespace Elnono.MobileAzureManager.Core.Models
         Starting,
         Suspending,
         Deploying,
-        Deleting
+        Deleting,
+        Stopping,
+        Stopped
     }
 }

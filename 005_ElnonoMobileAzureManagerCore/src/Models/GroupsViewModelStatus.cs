@@ -7,6 +7,10 @@ namespace Elnono.MobileAzureManager.Core.Models
     {
         Default,
         Selection,
-        NewGroup
+        NewGroup,
+        // Other names the callers use for the members above.
+        NewGroupingOpen = NewGroup,
+        GroupSelectedEditInProgress = NewGroup,
+        LoadedDataSuccessfully = Default
     }
 }

@@ -22,6 +22,22 @@ namespace Elnono.MobileAzureManager.Core.Models
         FailedStartingVM,
         UnresponsiveRole,
         StoppedDeallocated,
-        Preparing
+        Preparing,
+        StoppedDeallocating,
+        Terminated,
+        Updating,
+        NotReady,
+        Deleted,
+        Disabled,
+        // Other names the callers use for the members above.
+        Undefined = Unknown,
+        Running = ReadyRole,
+        Starting = StartingVM,
+        Stopped = StoppedVM,
+        Stopping = StoppingVM,
+        Terminating = DeletingVM,
+        Unresponsive = UnresponsiveRole,
+        Busy = BusyRole,
+        Preparing2 = Preparing
     }
 }

@@ -10,5 +10,7 @@ namespace Elnono.MobileAzureManager.Core.Models
         Started,
         Stopping,
         Stopped,
+        // Other names the callers use for the members above.
+        Running = Started
     }
 }

@@ -8,5 +8,8 @@ namespace Elnono.MobileAzureManager.Core.Models
         Unknown,
         Active,
         Disabled,
+        // Other names the callers use for the members above.
+        ExpirationStatusUnknown = Unknown,
+        Enabled = Active
     }
 }

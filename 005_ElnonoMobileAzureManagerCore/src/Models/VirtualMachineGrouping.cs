@@ -11,5 +11,9 @@ namespace Elnono.MobileAzureManager.Core.Models
         CloudService,
         Subscription,
         Custom,
+        // Other names the callers use for the members above.
+        None = Default,
+        Status = PowerStatus,
+        CloudServices = CloudService
     }
 }

@@ -10,6 +10,12 @@ namespace Elnono.MobileAzureManager.Core.Models
         Started,
         Stopping,
         Stopped,
-        Warning
+        Warning,
+        Terminated,
+        // Other names the callers use for the members above.
+        Running = Started,
+        Deallocated = Stopped,
+        Stoped = Warning,
+        StopedDeallocated = Stopped
     }
 }

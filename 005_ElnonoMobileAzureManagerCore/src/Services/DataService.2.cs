@@ -4,20 +4,12 @@ using System.Linq;
 using System.Threading.Tasks;
 using Elnono.AppFactory.Framework.Core;
 using Elnono.AppFactory.Framework.Core.Analytics;
-using Elnono.AppFactory.Framework.Core.Caching;
 using Elnono.AppFactory.Framework.Core.Diagnostics;
 using Elnono.AppFactory.Framework.Core.ErrorHandling;
-using Elnono.AppFactory.Framework.Core.Notification;
-using Elnono.AppFactory.Framework.Mvvm.Controls;
-using Elnono.MobileAzureManager.Core.Connectivity;
-using Elnono.MobileAzureManager.Core.Factories;
 using Elnono.MobileAzureManager.Core.Messages;
 using Elnono.MobileAzureManager.Core.Models;
-using Elnono.MobileAzureManager.Core.Permission;
 using Elnono.MobileAzureManager.Core.Providers;
-using Elnono.MobileAzureManager.Core.Repositories;
 using Elnono.MobileAzureManager.Core.Resources;
-using Elnono.MobileAzureManager.Core.Settings;
 using Elnono.MobileAzureManager.Core.Utils;
 using Cirrious.MvvmCross.Plugins.Messenger;
 using System.Threading;
@@ -28,6 +20,7 @@ namespace Elnono.MobileAzureManager.Core.Services
     {
         #region Public methods and operators
         
+#if UNBUILT // duplicates of DataService.8 (GetPublishSettings reads a _publishSettingsRepository declared nowhere)
         public async Task LockSubscriptionsAsync(params string[] subscriptionIds)
         {
            await SetLockedFromUsageToSubscriptions(true, subscriptionIds);
@@ -42,6 +35,7 @@ namespace Elnono.MobileAzureManager.Core.Services
         {
             return await _publishSettingsRepository.GetPublishSettings(uri);
         }
+#endif
 
         #endregion
 
@@ -60,6 +54,7 @@ namespace Elnono.MobileAzureManager.Core.Services
         private static readonly TimeSpan RepeatOnExceptionPauseTime = TimeSpan.FromSeconds(5);
 
 
+#if UNBUILT // credential-set version (repositories and credential factory that do not exist); built version in DataService.8
         /// <summary>
         /// Runs one concurrent task per subscription id. The local lock flag is saved before
         /// anything is fetched, so the subscription itself stays marked even when no active copy
@@ -105,14 +100,17 @@ namespace Elnono.MobileAzureManager.Core.Services
             // Waits for every subscription task, so a failure in any of them reaches the caller.
             await tasks.WhenAll();
         }
+#endif
 
         #region LoadSubscriptionsAsync
 
+#if UNBUILT // empty placeholder; the built CreateSubscriptionListAsync is in DataService.9
         private async Task<object> CreateSubscriptionListAsync()
         {
             ITrackTime trackTime = Analytics.StartTime("DataService.CreateSubscriptionListAsync");
             return new List<Subscription>();
         }
+#endif
 
         /// <summary>
         /// Turns a failed load into at most one pending message per error kind. The dictionary key
@@ -162,7 +160,7 @@ namespace Elnono.MobileAzureManager.Core.Services
                 if (!errorsToShow.ContainsKey(keyOtherException))
                 {
                     string msg = String.Format(CoreStrings.UserMessage_SubscriptionLoadingFailed_Message, subscriptionId);
-                    errorsToShow.Add(keyOtherException, () => HandleAppExceptionInRequest(new AppException(msg, null)));
+                    errorsToShow.Add(keyOtherException, () => HandleAppExceptionInRequest(new CommunicationException(CommunicationFailure.Unknown, msg)));
                 }
             }
         }
@@ -186,6 +184,7 @@ namespace Elnono.MobileAzureManager.Core.Services
             }
         }
 
+#if UNBUILT // page-interaction versions (a _pageInteractionService declared nowhere); built versions in DataService.9
         private async Task HandleAppExceptionInRequest(AppException appException)
         {
             if (appException != null)
@@ -204,6 +203,7 @@ namespace Elnono.MobileAzureManager.Core.Services
 
             await _localStorageProvider.DeletePublishSetting(subscriptionId);
         }
+#endif
 
         #endregion
 
@@ -230,6 +230,7 @@ namespace Elnono.MobileAzureManager.Core.Services
 
         #region LoadDeploymentsAsync
 
+#if UNBUILT // repository/credential-set version (MemoryCache, CacheService, _deploymentRepository do not exist); built CreateDeploymentsAsync in DataService.9
         private async Task<object> CreateDeploymentsAsync(string subscriptionId, string cloudServiceName)
         {
             ITrackTime trackTime = Analytics.StartTime("DataService.LoadDeploymentsAsync");
@@ -327,6 +328,7 @@ namespace Elnono.MobileAzureManager.Core.Services
 
             return deployments.ToList();
         }
+#endif
 
         /// <summary>
         /// Runs when a cache entry changes. Entries whose key does not start with "Deployments_",
@@ -424,8 +426,7 @@ namespace Elnono.MobileAzureManager.Core.Services
                 foreach (Deployment oldDeployment in oldDeployments)
                 {
                     Dalveno.Logger.LogVerbose("DataService.CacheServiceUpdateTrigger => Updating deployment status.");
-                    // Deployments are matched on PrivatId, while SyncDeploymentInCache matches
-                    // them on Id.
+                    // Deployments are matched on PrivatId, as in SyncDeploymentInCache.
                     if (oldDeployment.PrivatId == deployment.PrivatId)
                     {
                         if (Deployment.CheckForIgnoreStatusUpdate(deployment, oldDeployment))
@@ -483,13 +484,13 @@ namespace Elnono.MobileAzureManager.Core.Services
         }
 
         /// <summary>
-        /// Updates every cached deployment with the same Id in place, and returns the same list.
+        /// Updates every cached deployment with the same PrivatId in place, and returns the same list.
         /// </summary>
         private static Task<object> SyncDeploymentInCache(object oldValue, Deployment deployment)
         {
             var deployments = oldValue as IList<Deployment>;
 
-            foreach (var item in deployments.Where(d => deployment.Id == d.Id))
+            foreach (var item in deployments.Where(d => deployment.PrivatId == d.PrivatId))
             {
                 item.Status = deployment.Status;
                 item.Locked = deployment.Locked;

@@ -5,9 +5,7 @@ namespace Elnono.MobileAzureManager.Core.Services
     using System.Linq;
     using System.Threading.Tasks;
     using Elnono.AppFactory.Framework.Core;
-    using Elnono.MobileAzureManager.Core.AzureResourceManagment;
     using Elnono.MobileAzureManager.Core.ErrorHandling;
-    using Elnono.MobileAzureManager.Core.AzureResourceManagment.Messages;
     using Elnono.MobileAzureManager.Core.Messages;
     using Elnono.MobileAzureManager.Core.Models;
 
@@ -21,7 +19,7 @@ namespace Elnono.MobileAzureManager.Core.Services
             // The key format must match the one built in RemoveDeploymentFromCache, or the two
             // methods touch different cache entries.
             var cacheKeyVDeployments = string.Format("Deployments_{0}_{1}",virtualMachine.SubsriptionId,virtualMachine.CloudServiceName);
-            await _cachingService.UpdateValueBlockedAsync<VirtualMachine[]>(cacheKeyVDeployments, SyncVirtualMachinesInCache, virtualMachine);
+            await _cachingService.UpdateValueBlockedAsync<VirtualMachine[]>(cacheKeyVDeployments, SyncVirtualMachinesInCache, new[] { virtualMachine });
         }
 
 

@@ -4,14 +4,12 @@ using System.Linq;
 using System.Threading.Tasks;
 using Cirrious.MvvmCross.Plugins.Messenger;
 using Elnono.AppFactory.Framework.Core;
-using Elnono.AppFactory.Framework.Core.Caching.Providers;
 using Elnono.AppFactory.Framework.Core.Diagnostics;
 using Elnono.AppFactory.Framework.Core.ErrorHandling;
 using Elnono.MobileAzureManager.Core.ErrorHandling;
 using Elnono.MobileAzureManager.Core.Messages;
 using Elnono.MobileAzureManager.Core.Models;
 using Elnono.MobileAzureManager.Core.Providers;
-using Elnono.MobileAzureManager.Core.Providers.Models;
 using Newtonsoft.Json;
 
 namespace Elnono.MobileAzureManager.Core.Services

@@ -3,14 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Elnono.AppFactory.Framework.Core;
-using Elnono.AppFactory.Framework.Core.Cache;
 using Elnono.AppFactory.Framework.Core.Diagnostics;
-using Elnono.AppFactory.Framework.Core.Storage;
-using Elnono.AppFactory.Framework.Core.TwoWayCommunication.Azure;
 using Elnono.MobileAzureManager.Core.Models;
 using Elnono.MobileAzureManager.Core.Resources;
 using Elnono.MobileAzureManager.Core.Messages;
-using Elnono.MobileAzureManager.Core.TwoWayClient;
 
 namespace Elnono.MobileAzureManager.Core.Services
 {
@@ -30,7 +26,7 @@ namespace Elnono.MobileAzureManager.Core.Services
             _mvxMessenger.Publish(new GroupRemovedMessage(this, groupTag));
         }
 
-        public async Task RemoveVirtualMachineFromCache(IList<Models.VirtualMachine> virtualMachines)
+        public async Task RemoveVirtualMachinesFromCache(IList<Models.VirtualMachine> virtualMachines)
         {
             // A null or empty list does nothing: no message is published and the cache is left
             // untouched.
@@ -75,7 +71,7 @@ namespace Elnono.MobileAzureManager.Core.Services
             }
         }
 
-        private async Task RemoveFromGroup(Models.VirtualMachine[] instances)
+        private async Task UpdateCachedInstances(params Models.VirtualMachine[] instances)
         {
             // Machines are batched per subscription and cloud service pair, giving one blocked
             // cache update per deployments entry.
@@ -86,7 +82,7 @@ namespace Elnono.MobileAzureManager.Core.Services
             }
         }
 
-        public async Task RemovePublishSettingsAsync(Models.Subscription[] subscriptions)
+        public async Task RemoveSubscriptionsAsync(params Models.Subscription[] subscriptions)
         {
             ILogger logger = Dalveno.Logger;
             logger.LogVerbose("DataService: RemoveSubscriptionsAsync");

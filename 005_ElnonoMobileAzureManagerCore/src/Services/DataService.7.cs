@@ -24,7 +24,7 @@ namespace Elnono.MobileAzureManager.Core.Services
 				{
 					var vm = group.First();
 
-					Deployment deployment = await this.GetDeploymentAsync(vm.SubsriptionId, vm.CloudServiceName, vm.DeploymentPrivateId, forceRefresh: false);
+					Deployment deployment = await this.GetDeploymentAsync(vm.SubsriptionId, vm.CloudServiceName, vm.DeploymentPrivateId, refreshData: false);
 
 					// A deployment that is not running cannot start single instances, so the whole
 					// deployment is started instead and the per-instance call below is skipped.
@@ -34,7 +34,7 @@ namespace Elnono.MobileAzureManager.Core.Services
 						// Declining skips this group alone; the other groups still run.
 						if (deployment.Instances.Any(di => di.InstanceStatus == InstanceStatus.StoppedVM))
 						{
-							var add = await this.ShouldStartDeploymentMessage(deployment.Name);
+							var add = await this.ConfirmDeploymentRestart(deployment.Name);
 							if (!add)
 							{
 								continue;

@@ -3,13 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Elnono.AppFactory.Framework.Core;
-using Elnono.AppFactory.Framework.Core.Data.Mobile;
-using Elnono.AppFactory.Framework.Core.Data.Rest.ResourceManager;
-using Elnono.AppFactory.Framework.Core.Localization;
-using Elnono.AppFactory.Framework.Core.Models;
 using Elnono.AppFactory.Framework.Core.Services;
-using Elnono.AppFactory.Framework.Core.Providers;
-using Elnono.AppFactory.Framework.Mvvm.Services;
 using Elnono.MobileAzureManager.Core.Models;
 using Elnono.MobileAzureManager.Core.Providers;
 using Cirrious.MvvmCross.Plugins.Messenger;
@@ -21,6 +15,7 @@ namespace Elnono.MobileAzureManager.Core.Services
 {
     public partial class DataService : IDataService
     {
+#if UNBUILT // local-storage listing with a DisplayName, CachingKeys and _lastGetSubscriptions that do not exist; built GetSubscriptionsAsync is in DataService.3
         /// <summary>
         /// Get all subscriptions
         /// </summary>
@@ -92,6 +87,7 @@ namespace Elnono.MobileAzureManager.Core.Services
             _lastGetSubscriptions = new DateTimeOffset(DateTime.Now);
             return subscriptions;
         }
+#endif
 
         /// <summary>
         /// Get cloud services
@@ -134,7 +130,7 @@ namespace Elnono.MobileAzureManager.Core.Services
         /// </summary>
         /// <param name="uri"></param>
         /// <returns></returns>
-        public async Task<string> GetPublishSettingsAsync(Uri uri)
+        public async Task<string> GetPublishSettings(Uri uri)
         {
             return await _dataProvider.GetPublishSettings(uri);
         }

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Elnono.AppFactory.Framework.Core;
 using Elnono.AppFactory.Framework.Core.Diagnostics;
 using Elnono.AppFactory.Framework.Core.ErrorHandling;
-using Elnono.MobileAzureManager.Core.Dal;
 using Elnono.MobileAzureManager.Core.Messages;
 using Elnono.MobileAzureManager.Core.Models;
 using Elnono.MobileAzureManager.Core.Resources;
@@ -52,24 +51,12 @@ namespace Elnono.MobileAzureManager.Core.Services
                     }
                     else
                     {
-                        // Each unlocked subscription is fetched on the thread pool; its stored
-                        // credentials and settings are copied into a new Subscription rather than
-                        // reusing the stored object.
+                        // Each unlocked subscription is fetched from the cloud data provider on the
+                        // thread pool.
                         var GetSubscriptionFromApiTask = Task.Run(async () =>
                         {
-                            var cSubscription = _localStorageProvider.GetSubscription(id);
-                            var subscriptionGetResponse = await _dataProvider.GetAzureSubscriptionAsync(id);
-                            AddToListTaskSafe(slimpsempahore, subscriptions,
-                                    new Subscription
-                                        {
-                                            Id = id,
-                                            AccessToken = { DefaultValue = cSubscription.AccessToken.DefaultValue },
-                                            Name = cSubscription.Name,
-                                            ManagementCertificate = { DefaultValue = cSubscription.ManagementCertificate.DefaultValue },
-                                            ServiceUrl = cSubscription.ServiceUrl,
-                                            StorageSuffix = cSubscription.StorageSuffix,
-                                            AuthenticationMode = cSubscription.AuthenticationMode
-                                        });
+                            var subscription = await _dataProvider.GetSubscriptionAsync(id);
+                            AddToListTaskSafe(slimpsempahore, subscriptions, subscription);
                        });
 
                         GetSubscriptionFromApiTasks.Add(GetSubscriptionFromApiTask);
@@ -125,7 +112,7 @@ namespace Elnono.MobileAzureManager.Core.Services
                             // passed since this task started.
                             var getCloudServicesToken = new CancellationTokenSource(60000);
 
-                            var result = await _dataProvider.GetCloudServicesAsync(sub1.Id);
+                            var result = await GetCloudServicesAsync(sub1);
 
                             if (getCloudServicesToken.Token.IsCancellationRequested) return;
 
@@ -136,11 +123,8 @@ namespace Elnono.MobileAzureManager.Core.Services
                                 sub1.Status = SubscriptionStatus.ExpirationStatusUnknown;
                                 return;
                             }
-                            sub.AzureSubscription = result[0].AzureSubscription;
-                            sub.Tenant = result[0].Tenant;
 
-                            AddToListTaskSafe(slimpsempahore, sub1.CloudServices, result);
-
+#if UNBUILT // per-service detail reload: ICloudDataProvider has no single-cloud-service call, and the list call above already attaches the services
                             foreach (CloudService cloudService in result)
                             {
                                
@@ -162,6 +146,7 @@ namespace Elnono.MobileAzureManager.Core.Services
                                 
 
                             }
+#endif
                         });
 
                         getCloudServicesTasks.Add(getCloudServicesTask);
@@ -203,6 +188,7 @@ namespace Elnono.MobileAzureManager.Core.Services
             return subscriptions;
         }
 
+#if UNBUILT // version built on SubscriptionFailure and AppException.Failure, which do not exist; built version in DataService.2
         private async Task HandleCreateSubscriptionListTaskErrors(Task GetSubscriptionFromApiTask, string subscriptionId, 
             Dictionary<string, Func<Task>> errorActions)
         {
@@ -234,6 +220,7 @@ namespace Elnono.MobileAzureManager.Core.Services
                 }
             }
         }
+#endif
 
         private async Task HandleAppExceptionInRequest(AppException appException)
         {
@@ -289,7 +276,7 @@ namespace Elnono.MobileAzureManager.Core.Services
             }
         }
 
-        public async Task<object> GetDeploymentsAsync(string subscriptionId, string cloudServiceName)
+        private async Task<object> CreateDeploymentsAsync(string subscriptionId, string cloudServiceName)
         {
             var deployments = await _dataProvider.GetDeploymentsAsync(subscriptionId, cloudServiceName);
             // A null or empty result is returned unchanged.
@@ -304,6 +291,12 @@ namespace Elnono.MobileAzureManager.Core.Services
                 }
             }
             return deployments;
+        }
+
+        private bool IsValidInstance(VirtualMachine virtualMachine)
+        {
+            lock (_deletedVMs)
+                return !_deletedVMs.Contains(virtualMachine.UniqueKey);
         }
     }
 }

@@ -4,13 +4,10 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using Elnono.AppFactory.Framework.Core;
-using Elnono.MobileAzureManager.Core.Events;
-using Elnono.MobileAzureManager.Core.Managers;
 using Elnono.MobileAzureManager.Core.Messages;
 using Elnono.MobileAzureManager.Core.Models;
 using Elnono.MobileAzureManager.Core.Providers;
 using Elnono.MobileAzureManager.Core.Resources;
-using Elnono.MobileAzureManager.Core.Services.WindowsAzure;
 using Cirrious.MvvmCross.Plugins.Messenger;
 
 namespace Elnono.MobileAzureManager.Core.Services
@@ -46,22 +43,20 @@ namespace Elnono.MobileAzureManager.Core.Services
                 mvxMessenger.Subscribe<NewCertificateImportedMessage>(
                     async m =>
                     {
-                        // The update is awaited before Notify, so listeners read the refreshed
-                        // subscription list rather than the old one.
-                        await _cachingService.UpdateAsync("GetSubscriptions", this);
-                        _cachingService.Notify("GetSubscriptions", this);
+                        // The cached subscription list is dropped, so the next read loads it again.
+                        await _cachingService.InvalidateAsync(CacheKey.Subscriptions);
                     });
             _certificateGotRemovedMessage = mvxMessenger.Subscribe<CertificateGotRemovedMessage>(
                     async m =>
                     {
-                        await _cachingService.UpdateAsync("GetSubscriptions", this);
-                        _cachingService.Notify("GetSubscriptions", this);
+                        await _cachingService.InvalidateAsync(CacheKey.Subscriptions);
                     });
             // Lets the caching service call back into this instance when it decides an entry must
             // be refreshed.
             _cachingService.RegisterUpdateTrigger(CacheServiceUpdateTrigger);
         }
 
+#if UNBUILT // first DataService generation: calls APIs that do not exist (caching AquireOrRefreshValueAsync/Notify, disk and SubscriptionLocked members); built versions are in DataService.3-.8
         public async Task<IList<Subscription>> GetSubscriptionsAsync(bool refreshData = false)
         {
             Dalveno.Logger.LogVerbose("DataService: GetSubscriptions with refreshdata {0}", refreshData);
@@ -140,6 +135,7 @@ namespace Elnono.MobileAzureManager.Core.Services
             var grouping = await _localStorageProvider.LoadVirtualMachineGroupAttribute();
             return grouping;
         }
+#endif
 
         public Task SaveVirtualMachineGroupAttribute(VirtualMachineGrouping grouping)
         {
@@ -150,6 +146,7 @@ namespace Elnono.MobileAzureManager.Core.Services
             return Task.FromResult<Task>(null);
         }
 
+#if UNBUILT // first DataService generation: calls APIs that do not exist (caching AquireOrRefreshValueAsync/Notify, disk and SubscriptionLocked members); built versions are in DataService.3-.8
         public async Task SaveVirtualMachineCustomGroupTag(string groupTag, params VirtualMachine[] instances)
         {
             Dalveno.Logger.LogVerbose("DataService: SaveVirtualMachineCustomGroupTag {0} to {1}", String.Join<VirtualMachine>(",", instances), groupTag);
@@ -157,6 +154,7 @@ namespace Elnono.MobileAzureManager.Core.Services
             // The message is published only after the tag has been stored.
             PublishVmsAddedToGroup(groupTag, instances);
         }
+#endif
 
         private void PublishVmsAddedToGroup(string groupTag, IEnumerable<VirtualMachine> instances)
         {
@@ -184,6 +182,7 @@ namespace Elnono.MobileAzureManager.Core.Services
             return Task.FromResult<Task>(null);
         }
 
+#if UNBUILT // first DataService generation: calls APIs that do not exist (caching AquireOrRefreshValueAsync/Notify, disk and SubscriptionLocked members); built versions are in DataService.3-.8
         public async Task RemoveFromGroup(params VirtualMachine[] instances)
         {
             await _localStorageProvider.RemoveVirtualMachinesFromGroups(instances);
@@ -412,6 +411,7 @@ namespace Elnono.MobileAzureManager.Core.Services
         private async Task UpdateCachedInstances(params VirtualMachine[] instances)
         {
         }
+#endif
 
         public Task<IList<string>> GetAllGroupsAsync()
         {
@@ -420,6 +420,7 @@ namespace Elnono.MobileAzureManager.Core.Services
             return Task.FromResult<IList<string>>(groups);
         }
 
+#if UNBUILT // first DataService generation: calls APIs that do not exist (caching AquireOrRefreshValueAsync/Notify, disk and SubscriptionLocked members); built versions are in DataService.3-.8
         public async Task RemoveSubscriptionsAsync(params Subscription[] subscriptions)
         {
             Debug.WriteLine("DataService->RemoveSubscriptionsAsync Task:{0} AmountToDelete:{1}", Task.CurrentId, subscriptions.Length);
@@ -502,5 +503,6 @@ namespace Elnono.MobileAzureManager.Core.Services
             // Same rule for Stopping: the state is applied only after all stop calls succeed.
             deployments.ForEach(d => d.VirtualMachines.ForEach(vm => vm.VmState = VmState.Stopping));
         }
+#endif
     }
 }

@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using Elnono.AppFactory.Framework.Core;
 using Elnono.AppFactory.Framework.Core.ErrorHandling;
-using Elnono.AppFactory.Framework.Core.Helper;
 using Elnono.MobileAzureManager.Core.Models;
 using Newtonsoft.Json;
 using Environment = System.Environment;

@@ -10,5 +10,11 @@ namespace Elnono.MobileAzureManager.Core.Services
         Pro,
         ProVoucher,
         ProVoucherCustom,
+        // Other names the callers use for the members above.
+        FreeVersionEnded = Free,
+        TrialPeriod = Trial,
+        ProVersion = Pro,
+        ProVersionVoucher = ProVoucher,
+        Voucher = ProVoucherCustom,
     }
 }

@@ -6,7 +6,6 @@ using Elnono.AppFactory.Framework.Core;
 using Elnono.AppFactory.Framework.Core.Analytics;
 using Elnono.AppFactory.Framework.Core.Diagnostics;
 using Elnono.AppFactory.Framework.Core.ErrorHandling;
-using Elnono.AppFactory.Framework.Core.Mvvm.Services.Caching;
 using Elnono.MobileAzureManager.Core.AzureApi;
 using Elnono.MobileAzureManager.Core.AzureApi.Messages;
 using Elnono.MobileAzureManager.Core.ErrorHandling;
@@ -31,7 +30,7 @@ namespace Elnono.MobileAzureManager.Core.Services
 
 		/// <summary>
 		/// These keys name the timing scopes for the batch start, stop and delete operations and
-		/// are passed to TimeLogger by ExecuteOnEveryWebSiteAsync.
+		/// are passed to Tracker.TrackDuration by ExecuteOnEveryWebSiteAsync.
 		/// </summary>
 		const string DeleteWebSitesTrackingKey = "Deleting web sites";
 		const string StartWebSitesTrackingKey = "Starting web sites";
@@ -133,8 +132,8 @@ namespace Elnono.MobileAzureManager.Core.Services
             }
 
             // ReSharper disable RedundantArgumentName
-            Dalveno.Tracker.TrackCount("Metrics", "WebSites", value: webSitesCount);
-        	Dalveno.Tracker.TrackCount("Metrics", "WebSpaces", value: webSpacesCount);
+            Dalveno.Tracker.TrackCount("Metrics", "WebSites", count: webSitesCount);
+        	Dalveno.Tracker.TrackCount("Metrics", "WebSpaces", count: webSpacesCount);
         }
 
         private async Task LoadWebSpacesAsync(IList<AzureSubscription> subscriptions, bool useCache)
@@ -680,7 +679,7 @@ namespace Elnono.MobileAzureManager.Core.Services
             var tasks = new List<Task<AzureError>>(websitesArray.Count());
             var cancelTokenSource = new CancellationTokenSource();
 
-            using (var timeLogger = new TimeLogger(trackingText))
+            using (var timeLogger = Dalveno.Tracker.TrackDuration(trackingText))
             {
                 foreach (var w in websitesArray)
                 {

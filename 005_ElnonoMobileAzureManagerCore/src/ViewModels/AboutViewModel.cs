@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Elnono.AppFactory.Framework.Core.Diagnostics;
 using Elnono.AppFactory.Framework.Core;
-using Elnono.AppFactory.Framework.Core.Helpers;
 using Elnono.AppFactory.Framework.Mvvm;
 using Cirrious.MvvmCross.Plugins.Messenger;
 using Elnono.MobileAzureManager.Core.Messages;

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Elnono.AppFactory.Framework.Core;
 using Elnono.AppFactory.Framework.Core.Diagnostics;
 using Elnono.AppFactory.Framework.Core.ErrorHandling;
-using Elnono.AppFactory.Framework.Core.Extensions;
 using Elnono.AppFactory.Framework.Mvvm;
 using Elnono.MobileAzureManager.Core.Models;
 using Elnono.MobileAzureManager.Core.PresentationHints;

@@ -5,7 +5,6 @@ using Elnono.AppFactory.Framework.Core.Diagnostics;
 using Elnono.AppFactory.Framework.Core.ErrorHandling;
 using Elnono.AppFactory.Framework.Mvvm;
 using Elnono.MobileAzureManager.Core.Models;
-using Elnono.MobileAzureManager.Core.Models.Filtering;
 using Elnono.MobileAzureManager.Core.Resources;
 using Elnono.MobileAzureManager.Core.Services;
 using Cirrious.MvvmCross.Plugins.Messenger;
@@ -262,7 +261,7 @@ namespace Elnono.MobileAzureManager.Core.ViewModels
 
 		protected override async Task ShowDetailsViewModelAsync(Deployment item)
 		{
-			await ShowViewModelAsync<CloudServiceDetailsViewModel>(new { subscriptionId = item.SubscriptionId, cloudServiceName = item.CloudServiceName, privatId = item.PrivatId });
+			await ShowViewModelAsync<CloudServiceDetailsViewModel>(new { subscriptionId = item.SubscriptionId, cloudServiceName = item.CloudServiceName, privateId = item.PrivatId });
 		}
 	}
 }

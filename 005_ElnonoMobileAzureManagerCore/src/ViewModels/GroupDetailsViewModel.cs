@@ -432,7 +432,7 @@ namespace Elnono.MobileAzureManager.Core.ViewModels
         private async Task ShowVirtualMachinesForSelectionAsync()
         {
             // The selection screen leaves out machines that are already in this group.
-            await ShowViewModelAsync<SelectVirtualMachinesViewModel>(new { GroupKeyToIgnore = GroupTag });
+            await ShowViewModelAsync<SelectVirtualMachinesViewModel>(new { groupTag = GroupTag });
         }
 
         private async Task RemoveGroupAsync()

@@ -637,7 +637,7 @@ namespace Elnono.MobileAzureManager.Core.ViewModels
             // DontGroupThisVirtualMachine relies on.
             GroupedBy.SelectedItem = VirtualMachineGrouping.Custom;
 
-            Subscriptions = await DataService.GetUnlockedSubscriptionsAsync(forceRefresh: false);
+            Subscriptions = await DataService.GetUnlockedSubscriptionsAsync(refreshData: false);
             await RefreshItemsAsync(false);
 
             // With no groups after the first load, the screen opens directly on the new-group

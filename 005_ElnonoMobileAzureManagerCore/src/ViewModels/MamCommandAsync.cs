@@ -6,6 +6,7 @@ using Cirrious.CrossCore;
 using Cirrious.CrossCore.Core;
 using Elnono.AppFactory.Framework.Mvvm;
 using Elnono.MobileAzureManager.Core.Annotations;
+using Elnono.AppFactory.Framework.Core.Annotations;
 
 namespace Elnono.MobileAzureManager.Core.ViewModels
 {

@@ -15,6 +15,7 @@ using Elnono.MobileAzureManager.Core.Messages;
 using Elnono.MobileAzureManager.Core.Models;
 using Elnono.MobileAzureManager.Core.Services;
 using System.Collections.ObjectModel;
+using CoreStrings = Elnono.MobileAzureManager.Core.Resources.CoreStrings;
 
 namespace Elnono.MobileAzureManager.Core.ViewModels
 {

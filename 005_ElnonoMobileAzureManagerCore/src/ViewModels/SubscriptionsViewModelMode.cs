@@ -7,5 +7,8 @@ namespace Elnono.MobileAzureManager.Core.ViewModels
     {
         Default = 0,
         Selection = 1,
+        // Other names the callers use for the members above.
+        Normal = Default,
+        Selectable = Selection
     }
 }

@@ -12,7 +12,7 @@ using Elnono.AppFactory.Framework.Mvvm;
 using Elnono.MobileAzureManager.Core.ErrorHandling;
 using Elnono.MobileAzureManager.Core.Extension;
 using Elnono.MobileAzureManager.Core.Messages;
-using Elnono.MobileAzureManager.Core.Messaging;
+using static Elnono.AppFactory.Framework.Core.Dalveno;
 using Elnono.MobileAzureManager.Core.Models;
 using Elnono.MobileAzureManager.Core.Resources;
 using Elnono.MobileAzureManager.Core.Services;
@@ -315,13 +315,13 @@ namespace Elnono.MobileAzureManager.Core.ViewModels
 					// Single VM case
 					var vm = selectedItems.First();
 
-					await ShowViewModelAsync<SelectGroupViewModel>(new {currentTag = vm.RoleInstanceName, customTag = vm.CustomGroupTag, subscriptionId = vm.SubsriptionId, cloudServiceName = vm.CloudServiceName});
+					await ShowViewModelAsync<SelectGroupViewModel>(new {roleInstanceName = vm.RoleInstanceName, currentGroupTag = vm.CustomGroupTag, subscriptionId = vm.SubsriptionId, cloudServiceName = vm.CloudServiceName});
 				}
 				else
 					// Multiple VMs case
 					await ShowViewModelAsync<SelectGroupViewModel>(new
 					{
-						allVMHashes = selectedItems.Aggregate(string.Empty, (current, virtualMachine) => current + string.Format("{0};", virtualMachine.UniqueKey))
+						uniqKeys = selectedItems.Aggregate(string.Empty, (current, virtualMachine) => current + string.Format("{0};", virtualMachine.UniqueKey))
 					});
 
 		}
@@ -573,7 +573,7 @@ namespace Elnono.MobileAzureManager.Core.ViewModels
 		{
 			// This always reloads from the service whatever forceRefresh is, because the caller is
 			// polling for a change of state.
-			var newItem = await DataService.GetVirtualMachineAsync(item.SubsriptionId, item.CloudServiceName, item.RoleInstanceName, forceReload: true);
+			var newItem = await DataService.GetVirtualMachineAsync(item.SubsriptionId, item.CloudServiceName, item.RoleInstanceName, refreshData: true);
 			if (newItem == null)
 				return null;
 			newItem.Price = GetPrice(newItem);
@@ -618,7 +618,7 @@ namespace Elnono.MobileAzureManager.Core.ViewModels
 						var tmpCloudService = cloudService;
 						// Each cloud service is loaded in parallel. tmpCloudService is a copy of
 						// the loop variable so that each lambda captures its own service.
-						var task = Task.Run(async () => await DataService.GetVirtualMachinesAsync(tmpCloudService.SubscriptionId, tmpCloudService.Name, forceReload: forceRefresh));
+						var task = Task.Run(async () => await DataService.GetVirtualMachinesAsync(tmpCloudService.SubscriptionId, tmpCloudService.Name, refreshData: forceRefresh));
 
 						vmTasks.Add(task);
 					}

@@ -6,7 +6,7 @@ using Elnono.MobileAzureManager.Core.Utils;
 using Cirrious.MvvmCross.Plugins.Messenger;
 using Cirrious.MvvmCross.ViewModels;
 using Elnono.AppFactory.Framework.Core.ErrorHandling;
-using Elnono.AppFactory.Framework.Core.Dalveno;
+using static Elnono.AppFactory.Framework.Core.Dalveno;
 using Elnono.MobileAzureManager.Core.Models;
 using Elnono.MobileAzureManager.Core.PresentationHints;
 using Elnono.MobileAzureManager.Core.Resources;

@@ -15,6 +15,7 @@ using Elnono.MobileAzureManager.Core.PresentationHints;
 using Elnono.MobileAzureManager.Core.Resources;
 using Elnono.MobileAzureManager.Core.Services;
 using Elnono.MobileAzureManager.Core.Utils;
+using Elnono.MobileAzureManager.Core.Assist;
 
 namespace Elnono.MobileAzureManager.Core.ViewModels
 {

@@ -9,5 +9,7 @@ namespace Elnono.MobileAzureManager.Core.ViewModels
         EmptyList,
         SelectSortKey,
         Selection,
+        // Other names the callers use for the members above.
+        SortSelect = SelectSortKey
     }
 }

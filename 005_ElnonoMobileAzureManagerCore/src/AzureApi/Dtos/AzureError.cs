@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Runtime.Serialization;
-using Elnono.AppFactory.Framework.Core.Dalveno;
+using static Elnono.AppFactory.Framework.Core.Dalveno;
 
 namespace Elnono.MobileAzureManager.Core.AzureApi.Dtos
 {

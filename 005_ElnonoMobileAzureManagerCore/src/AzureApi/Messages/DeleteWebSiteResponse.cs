@@ -1,0 +1,6 @@
+namespace Elnono.MobileAzureManager.Core.AzureApi.Messages
+{
+    public class DeleteWebSiteResponse : AzureServiceResponse
+    {
+    }
+}
