@@ -2,7 +2,6 @@ using Cirrious.CrossCore;
 using Cirrious.CrossCore.Plugins;
 
 using Elnono.AppFactory.Framework.Core.Analytics;
-using Elnono.AppFactory.Framework.Core.IO;
 
 namespace Elnono.AppFactory.Framework.Plugins.XamarinInsightsTracking
 {
