@@ -189,7 +189,7 @@ namespace Elnono.MobileAzureManager
 
 		IHttpClient GetNewClient()
 		{
-			return new MobileAzureManager.Core.Droid.Http.XmlDroidHttpClient ();
+			return new MobileAzureManager.Core.Droid.Http.XmlDroidHttpClient { Timeout = TimeSpan.FromSeconds(30) };
 		}
 
 		/// <summary>

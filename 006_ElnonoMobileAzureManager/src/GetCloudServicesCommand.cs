@@ -14,7 +14,7 @@ namespace Elnono.MobileAzureManager
     /// </summary>
     public static class GetCloudServicesCommand
     {
-        private const string Url = "https://management.core.windows.net/{0}/services/hostedservices";
+        private static string Url => Core.AzureApi.Azure.ServiceUrl + "{0}/services/hostedservices";
 
         public static async Task<IList<CloudService>> ExecuteAsync(IHttpClient client, string subscriptionId)
         {

@@ -6,7 +6,6 @@ using System.Xml;
 using Elnono.AppFactory.Framework.Core;
 using Elnono.AppFactory.Framework.Core.Diagnostics;
 using Elnono.AppFactory.Framework.Core.Http;
-using Elnono.AppFactory.Framework.Core.Xml;
 using Elnono.MobileAzureManager.Core.Models;
 
 namespace Elnono.MobileAzureManager
@@ -17,7 +16,7 @@ namespace Elnono.MobileAzureManager
     /// </summary>
     public static class GetDeploymentsCommand
     {
-        private const string GetCloudServiceUri = "https://management.core.windows.net/{0}/services/hostedservices/{1}?embed-detail=true";
+        private static string GetCloudServiceUri => Core.AzureApi.Azure.ServiceUrl + "{0}/services/hostedservices/{1}?embed-detail=true";
 
         /// <summary>
         /// Returns null when parsing fails inside the safe invoker, so callers must handle a null

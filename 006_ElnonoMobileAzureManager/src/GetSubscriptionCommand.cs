@@ -17,7 +17,7 @@ namespace Elnono.MobileAzureManager
         /// provider must be registered before then.
         /// </summary>
         private static readonly ILocalStorageProvider LocalStorageProvider = Mvx.Resolve<ILocalStorageProvider>();
-        private const string Url = "https://management.core.windows.net/{0}";
+        private static string Url => Core.AzureApi.Azure.ServiceUrl + "{0}";
 
         public static async Task<Subscription> ExecuteAsync(IHttpClient client, string subscriptionId)
         {

@@ -3,7 +3,6 @@ using System.IO;
 using System.Threading.Tasks;
 using Elnono.AppFactory.Framework.Core;
 using Elnono.AppFactory.Framework.Core.Http;
-using Elnono.IO;
 
 namespace Elnono.MobileAzureManager
 {
@@ -12,7 +11,7 @@ namespace Elnono.MobileAzureManager
     /// </summary>
     public static class ShutdownVirtualMachineCommand
     {
-        private const string PostShutdownRoles = "https://management.core.windows.net/{0}/services/hostedservices/{1}/deployments/{2}/roles/Operations";
+        private static string PostShutdownRoles => Core.AzureApi.Azure.ServiceUrl + "{0}/services/hostedservices/{1}/deployments/{2}/roles/Operations";
 
         /// <summary>
         /// The instance names all belong to the one deployment named in the URI; an empty array

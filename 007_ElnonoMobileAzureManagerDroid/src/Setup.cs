@@ -45,6 +45,7 @@ namespace Elnono.MobileAzureManager.Droid
         {
             base.LoadPlugins(pluginManager);
             pluginManager.EnsurePluginLoaded<Cirrious.MvvmCross.Plugins.Messenger.PluginLoader>();
+            pluginManager.EnsurePluginLoaded<AppFactory.Framework.Plugins.XamarinInsightsTracking.PluginLoader>();
         }
 
         /// <summary>

@@ -12,7 +12,7 @@ namespace Elnono.MobileAzureManager.AzureCommands
     /// </summary>
     public static class DeleteVirtualMachineCommand
     {
-        private const string Url = "https://management.core.windows.net/{0}/services/hostedservices/{1}/deployments/{2}/roles/{3}{4}";
+        private static string Url => Core.AzureApi.Azure.ServiceUrl + "{0}/services/hostedservices/{1}/deployments/{2}/roles/{3}{4}";
         private const string DeleteDiskSuffix = "?comp=media";
 
         public static async Task<bool> ExecuteAsync(IHttpClient client, string subscriptionId, string cloudServiceName, string deploymentName, string roleName, bool keepHarddisks)

@@ -31,5 +31,19 @@ namespace Elnono.AppFactory.Framework.Droid.Extensions
       // The caller must still apply the set for the binding to take effect.
       return binding;
     }
+
+    // The form the views call: the value type comes from the source expression. singleShot runs the action for the
+    // first value only; recreateWhenModelChanges lets the first value of each new data context run it again.
+    public static BindingTrigger<T3> BindTrigger<T1, T2, T3>(this MvxFluentBindingDescriptionSet<T1, T2> set,
+      Expression<Func<T2, T3>> sourceProperty, Action<T3> action, bool triggerAlways = false, bool singleShot = false, bool recreateWhenModelChanges = true)
+      where T1 : class, IMvxBindingContextOwner
+    {
+      var binding = new BindingTrigger<T3>(action, triggerAlways, singleShot);
+      // Bound before Value, so a new data context resets the trigger before its value arrives.
+      if (recreateWhenModelChanges)
+        set.Bind(binding).For(t => t.Model).To(model => model);
+      set.Bind(binding).For(t => t.Value).To(sourceProperty);
+      return binding;
+    }
   }
 }

@@ -10,6 +10,8 @@ namespace Elnono.AppFactory.Framework.Droid.Extensions
   {
     private readonly Action<T> _action;
     private readonly bool _triggerAlways;
+    private readonly bool _singleShot;
+    private object _model;
     private T _value;
     private bool _valueInitialized;
 
@@ -21,6 +23,8 @@ namespace Elnono.AppFactory.Framework.Droid.Extensions
       }
       set 
       {
+        if (_singleShot && _valueInitialized)
+          return;
         T oldValue = _value;
         _value = value;
 
@@ -36,16 +40,28 @@ namespace Elnono.AppFactory.Framework.Droid.Extensions
       }
     }
 
+    // The data context the value comes from; a new one makes its first value fire again.
+    public object Model
+    {
+      get { return _model; }
+      set
+      {
+        _model = value;
+        _valueInitialized = false;
+      }
+    }
+
     /// <summary>
     /// Initializes a new instance of the <see cref="BindingTrigger{T}" /> class.
     /// Do not instantiate yourslef, use the BindTrigger extension method.
     /// </summary>
     /// <param name="action">The action.</param>
     /// <param name="triggerAlways">if set to <c>true</c> the action is called also if the resulting value didn't change.</param>
-    public BindingTrigger(Action<T> action, bool triggerAlways = false) 
+    public BindingTrigger(Action<T> action, bool triggerAlways = false, bool singleShot = false) 
     {
       _action = action;
       _triggerAlways = triggerAlways;
+      _singleShot = singleShot;
     }
   }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Net;
 using System.Net.Cache;
 using System.Security;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
 using Elnono.AppFactory.Framework.Core;
@@ -15,7 +16,7 @@ namespace Elnono.AppFactory.Framework.Droid.Http
   {
     #region Members
 
-    private readonly DroidHttpRequestHeaders _defaultRequestHeaders = new DroidHttpRequestHeaders();
+    protected readonly DroidHttpRequestHeaders _defaultRequestHeaders = new DroidHttpRequestHeaders();
 
     #endregion
 
@@ -87,14 +88,14 @@ namespace Elnono.AppFactory.Framework.Droid.Http
         // A zero or default Timeout cancels immediately, so every request times out.
         using (var cancellationTokenSource = new CancellationTokenSource(Timeout))
         {
-          webRequest = WebRequest.CreateHttp(uri);
+          webRequest = CreateHttpWebRequest(uri);
           if (ClientCertificate != null)
           {
-            webRequest.ClientCertificates.Add(ClientCertificate.RawCertificate);
+            webRequest.ClientCertificates.Add((X509Certificate)ClientCertificate.Original);
           }
           if (Credentials != null)
           {
-            webRequest.Credentials = Credentials.NetworkCredentials;
+            webRequest.Credentials = new NetworkCredential(Credentials.Username, Credentials.Password);
           }
           // Caching is disabled so each read reaches the server.
           webRequest.CachePolicy = new HttpRequestCachePolicy(HttpRequestCacheLevel.NoCacheNoStore);
@@ -103,6 +104,7 @@ namespace Elnono.AppFactory.Framework.Droid.Http
           // Default headers are applied after ContentType, so a non-empty header ContentType
           // overrides it.
           _defaultRequestHeaders.SetRequestHeaders(webRequest);
+          if (requestInvoker != null) await requestInvoker.InvokeBeforeSendAsync(webRequest).ConfigureAwait(false);
 
           // Cancellation aborts the request, which surfaces as a WebException with RequestCanceled
           // and maps to a timeout.
@@ -115,6 +117,7 @@ namespace Elnono.AppFactory.Framework.Droid.Http
 
             try
             {
+              if (requestInvoker != null) await requestInvoker.InvokeAfterReceivedAsync(webResponse).ConfigureAwait(false);
               var response = await ParseResponseAsync<TResponse>(webResponse).ConfigureAwait(false);
               cancellationTokenSource.Token.ThrowIfCancellationRequested();
 
@@ -131,7 +134,7 @@ namespace Elnono.AppFactory.Framework.Droid.Http
       catch (SecurityException exception)
       {
         Dalveno.Logger.LogWarning("GetAsync: Security exception - forgot your SSL certificate on the device?");
-        Dalveno.Logger.LogDebug(exception.ToString());
+        Dalveno.Logger.LogVerbose(exception.ToString());
         // Any SecurityException is reported as a missing certificate, whatever its real cause.
         throw new ConfigurationException(ConfigurationFailure.MissingSslCertificate, "Certificate is missing on device");
       }
@@ -174,32 +177,33 @@ namespace Elnono.AppFactory.Framework.Droid.Http
       {
         using (var cancellationTokenSource = new CancellationTokenSource(Timeout))
         {
-          webRequest = WebRequest.CreateHttp(uri);
+          webRequest = CreateHttpWebRequest(uri);
           if (ClientCertificate != null)
           {
-            webRequest.ClientCertificates.Add(ClientCertificate.RawCertificate);
+            webRequest.ClientCertificates.Add((X509Certificate)ClientCertificate.Original);
           }
           if (Credentials != null)
           {
-            webRequest.Credentials = Credentials.NetworkCredentials;
+            webRequest.Credentials = new NetworkCredential(Credentials.Username, Credentials.Password);
           }
           webRequest.CachePolicy = new HttpRequestCachePolicy(HttpRequestCacheLevel.NoCacheNoStore);
           webRequest.ContentType = "application/json";
           webRequest.Method = "DELETE";
           _defaultRequestHeaders.SetRequestHeaders(webRequest);
+          if (requestInvoker != null) await requestInvoker.InvokeBeforeSendAsync(webRequest).ConfigureAwait(false);
 
           using (cancellationTokenSource.Token.Register(() => webRequest.Abort()))
           {
-            // ReSharper disable once UnusedVariable
             var webResponse = await webRequest.GetResponseAsync().ConfigureAwait(false);
             cancellationTokenSource.Token.ThrowIfCancellationRequested();
+            if (requestInvoker != null) await requestInvoker.InvokeAfterReceivedAsync(webResponse).ConfigureAwait(false);
           }
         }
       }
       catch (SecurityException exception)
       {
         Dalveno.Logger.LogWarning("DeleteAsync: Security exception - forgot your SSL certificate on the device?");
-        Dalveno.Logger.LogDebug(exception.ToString());
+        Dalveno.Logger.LogVerbose(exception.ToString());
         throw new ConfigurationException(ConfigurationFailure.MissingSslCertificate, "Certificate is missing on device");
       }
       catch (Exception exception)
@@ -292,19 +296,20 @@ namespace Elnono.AppFactory.Framework.Droid.Http
       {
         using (var cancellationTokenSource = new CancellationTokenSource(Timeout))
         {
-          webRequest = WebRequest.CreateHttp(uri);
+          webRequest = CreateHttpWebRequest(uri);
           if (ClientCertificate != null)
           {
-            webRequest.ClientCertificates.Add(ClientCertificate.RawCertificate);
+            webRequest.ClientCertificates.Add((X509Certificate)ClientCertificate.Original);
           }
           if (Credentials != null)
           {
-            webRequest.Credentials = Credentials.NetworkCredentials;
+            webRequest.Credentials = new NetworkCredential(Credentials.Username, Credentials.Password);
           }
           webRequest.CachePolicy = new HttpRequestCachePolicy(HttpRequestCacheLevel.NoCacheNoStore);
           webRequest.ContentType = "application/json";
           webRequest.Method = "POST";
           _defaultRequestHeaders.SetRequestHeaders(webRequest);
+          if (requestInvoker != null) await requestInvoker.InvokeBeforeSendAsync(webRequest).ConfigureAwait(false);
           // The body is written before the abort registration, so a slow upload is not cut by the
           // timeout.
           await FillRequestAsync(webRequest, request).ConfigureAwait(false);
@@ -316,6 +321,7 @@ namespace Elnono.AppFactory.Framework.Droid.Http
 
             try
             {
+              if (requestInvoker != null) await requestInvoker.InvokeAfterReceivedAsync(webResponse).ConfigureAwait(false);
               var response = await ParseResponseAsync<TResponse>(webResponse).ConfigureAwait(false);
               cancellationTokenSource.Token.ThrowIfCancellationRequested();
 
@@ -331,7 +337,7 @@ namespace Elnono.AppFactory.Framework.Droid.Http
       catch (SecurityException exception)
       {
         Dalveno.Logger.LogWarning("PostAsync: Security exception - forgot your SSL certificate on the device?");
-        Dalveno.Logger.LogDebug(exception.ToString());
+        Dalveno.Logger.LogVerbose(exception.ToString());
         throw new ConfigurationException(ConfigurationFailure.MissingSslCertificate, "Certificate is missing on device");
       }
       catch (Exception exception)
@@ -339,6 +345,11 @@ namespace Elnono.AppFactory.Framework.Droid.Http
         TryConvertExceptionAndThrow(exception);
         return null;
       }
+    }
+
+    protected virtual HttpWebRequest CreateHttpWebRequest(Uri uri)
+    {
+      return WebRequest.CreateHttp(uri);
     }
 
     /// <summary>

@@ -23,6 +23,8 @@ namespace Elnono.AppFactory.Framework.Droid.Http
 
     public string ContentType { get; set; }
 
+    public string UserAgent { get; set; }
+
     #endregion
 
     #region Methods
@@ -53,6 +55,10 @@ namespace Elnono.AppFactory.Framework.Droid.Http
       if (!string.IsNullOrEmpty(ContentType))
       {
         request.ContentType = ContentType;
+      }
+      if (!string.IsNullOrEmpty(UserAgent))
+      {
+        request.UserAgent = UserAgent;
       }
       foreach (var customHeader in _customHeaders)
       {

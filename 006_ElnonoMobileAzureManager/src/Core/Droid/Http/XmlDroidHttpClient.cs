@@ -8,6 +8,7 @@ using System.Xml.Serialization;
 using Elnono.AppFactory.Framework.Core;
 using Elnono.AppFactory.Framework.Core.ErrorHandling;
 using Elnono.AppFactory.Framework.Core.Http;
+using Elnono.AppFactory.Framework.Droid.Http;
 using Elnono.MobileAzureManager.Core.Droid.Common;
 
 namespace Elnono.MobileAzureManager.Core.Droid.Http
@@ -120,6 +121,10 @@ namespace Elnono.MobileAzureManager.Core.Droid.Http
 					return document as TResponse;
 				}
 			}
+
+			// An accepted asynchronous operation (202) answers with an empty body: there is nothing to read.
+			if (httpResponse.ContentLength == 0)
+				return null;
 
 			// Failures to open or read the response stream are not caught here, only
 			// deserialization errors.

@@ -119,8 +119,11 @@ namespace Elnono.MobileAzureManager.Core.Droid.RestApi
                     {
                         CheckStatusCode(errorResponse);
 
-                        // The error body is not read, so the response carries null content.
-                        return new RestResponse(errorResponse, null);
+                        // The error body carries the Azure error code the caller maps.
+                        using (var streamReader = new System.IO.StreamReader(errorResponse.GetResponseStream()))
+                        {
+                            return new RestResponse(errorResponse, await streamReader.ReadToEndAsync());
+                        }
                     }
 
                     return new RestResponse(ex.Status, ex.Message); // e.g., WebException.Status = WebExceptionStatus.RequestCanceled if the request was canceled

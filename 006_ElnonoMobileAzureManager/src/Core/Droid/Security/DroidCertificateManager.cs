@@ -3,7 +3,6 @@ using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
 using Elnono.AppFactory.Framework.Core;
-using Elnono.AppFactory.Framework.Core.Attributes;
 using Elnono.AppFactory.Framework.Core.Security;
 using Elnono.MobileAzureManager.Core.Droid.Services;
 

@@ -9,7 +9,6 @@ using Elnono.AppFactory.Framework.Core;
 using Elnono.AppFactory.Framework.Core.Provider;
 using Elnono.AppFactory.Framework.Core.Services;
 using Elnono.MobileAzureManager.Core.Droid.Common;
-using Elnono.MobileAzureManager.Core.Exceptions;
 using Elnono.MobileAzureManager.Core.Messages;
 using Elnono.MobileAzureManager.Core.Resources;
 using Elnono.MobileAzureManager.Core.Services;
