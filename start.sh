@@ -17,7 +17,7 @@ url_file=$(mktemp)
 log=${MAM_SERVER_LOG:-${TMPDIR:-/tmp}/mam-azure-server.log}
 dotnet stubs/AzureManagement/bin/Debug/net10.0/AzureManagement.dll 0 >"$url_file" 2>"$log" &
 server=$!
-trap 'kill "$server" 2>/dev/null; wait "$server" 2>/dev/null; rm -f "$url_file"' EXIT
+trap 'kill "$server" 2>/dev/null; wait "$server" 2>/dev/null || true; rm -f "$url_file"' EXIT
 url=
 for _ in $(seq 300); do
   url=$(head -n 1 "$url_file")

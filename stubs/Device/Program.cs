@@ -21,6 +21,9 @@ namespace Device
             }
             AppContext.SetData("APP_CONTEXT_BASE_DIRECTORY", Path.GetDirectoryName(app) + Path.DirectorySeparatorChar);
             AssemblyLoadContext.Default.Resolving += (context, name) => Resolve(context, name, app);
+            // The app's own folders that .NET maps to the working directory (the log files) live on the phone.
+            var origin = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(Directory.CreateDirectory(Android.Runtime.AndroidHost.DataFolder).FullName);
             var phone = new Phone();
             phone.Start(AssemblyLoadContext.Default.LoadFromAssemblyPath(app));
             Console.Write(phone.Screen());
@@ -31,6 +34,7 @@ namespace Device
                 var line = Console.ReadLine();
                 if (line == null || line.Trim() == "quit") break;
                 if (script) Console.WriteLine("> " + line);
+                if (line.StartsWith("open ")) line = "open " + Path.GetFullPath(line.Substring(5).Trim(), origin);
                 Console.Write(phone.Run(line));
             }
             try { phone.Stop(); }

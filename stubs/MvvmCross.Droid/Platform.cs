@@ -65,20 +65,17 @@ namespace Cirrious.MvvmCross.Droid.Platform
 
         protected Context ApplicationContext { get; }
 
-        // The start order the app relies on: trace, dispatcher, globals, plugins, app, platform services,
-        // lifetime monitor, presenter + view dispatcher, bindings.
+        // The start order the app relies on: trace, dispatcher, globals, platform services (the app's logger, which the
+        // plug-ins use), plugins, lifetime monitor, presenter + view dispatcher, bindings, then the app (its converters too).
         public virtual void Initialize()
         {
             Mvx.RegisterSingleton<IMvxTrace>(CreateDebugTrace());
             var dispatcher = new MvxAndroidMainThreadDispatcher();
             Mvx.RegisterSingleton<IMvxAndroidGlobals>(new Globals { ApplicationContext = ApplicationContext });
+            InitializePlatformServices();
             var pluginManager = new MvxPluginManager(GetPluginConfiguration);
             Mvx.RegisterSingleton<IMvxPluginManager>(pluginManager);
             LoadPlugins(pluginManager);
-            var app = CreateApp();
-            Mvx.RegisterSingleton(app);
-            app.Initialize();
-            InitializePlatformServices();
             var monitor = CreateLifetimeMonitor();
             Mvx.RegisterSingleton<IMvxAndroidCurrentTopActivity>(monitor);
             Mvx.RegisterSingleton<IMvxAndroidActivityLifetimeListener>(monitor);
@@ -87,11 +84,14 @@ namespace Cirrious.MvvmCross.Droid.Platform
             Mvx.RegisterSingleton<IMvxViewPresenter>(presenter);
             Mvx.RegisterSingleton<IMvxViewDispatcher>(new MvxViewDispatcher(dispatcher, presenter));
             MvxViewsContainer.ViewAssemblies = new[] { GetType().Assembly };
-            foreach (var assembly in new[] { GetType().Assembly, app.GetType().Assembly }.Distinct()) MvxBindingSetup.Converters.Fill(assembly);
             MvxAndroidBindingBuilder.RegisterDefaults(MvxBindingSetup.TargetFactories);
             FillTargetFactories(MvxBindingSetup.TargetFactories);
             MvxAndroidBindingBuilder.ViewNamespaceAbbreviations = ViewNamespaceAbbreviations;
             MvxAndroidBindingBuilder.ViewAssemblies = AndroidViewAssemblies;
+            var app = CreateApp();
+            Mvx.RegisterSingleton(app);
+            foreach (var assembly in new[] { GetType().Assembly, app.GetType().Assembly }.Distinct()) MvxBindingSetup.Converters.Fill(assembly);
+            app.Initialize();
         }
 
         protected abstract IMvxApplication CreateApp();

@@ -204,7 +204,8 @@ namespace Cirrious.MvvmCross.Binding.Bindings
         }
     }
 
-    // Follows a dotted property path, listening to INotifyPropertyChanged at every link; a quoted path is a literal.
+    // Follows a dotted property path with indexers (Groups[0].Name), listening to INotifyPropertyChanged at every link and
+    // to INotifyCollectionChanged of an indexed list; a quoted path is a literal.
     internal sealed class MvxSourcePath : IDisposable
     {
         private readonly object _root;
@@ -219,12 +220,30 @@ namespace Cirrious.MvvmCross.Binding.Bindings
             _root = root;
             path = (path ?? "").Trim();
             if (path.Length >= 2 && (path[0] == '\'' || path[0] == '"')) _literal = MvxBindingDescriptionParser.Unquote(path);
-            _parts = _literal != null || path.Length == 0 || path == "." ? new string[0] : path.Split('.').Select(p => p.Trim()).ToArray();
+            _parts = _literal != null || path.Length == 0 || path == "." ? new string[0]
+                : path.Split('.').SelectMany(p => Regex.Matches(p, @"[^\[\]]+|\[[^\]]*\]").Select(m => m.Value.Trim())).ToArray();
             Subscribe();
         }
 
         private static PropertyInfo Property(object owner, string name)
             => owner.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance).FirstOrDefault(p => p.Name == name && p.GetIndexParameters().Length == 0);
+
+        // One step: a property, or "[n]" on a list (an index out of range finds nothing).
+        private static bool TryStep(object owner, string step, out object value)
+        {
+            value = null;
+            if (owner == null) return false;
+            if (step.StartsWith("[", StringComparison.Ordinal))
+            {
+                if (!(owner is IList list) || !int.TryParse(step.Trim('[', ']'), out var index) || index < 0 || index >= list.Count) return false;
+                value = list[index];
+                return true;
+            }
+            var property = Property(owner, step);
+            if (property == null) return false;
+            value = property.GetValue(owner);
+            return true;
+        }
 
         private void Subscribe()
         {
@@ -244,7 +263,17 @@ namespace Cirrious.MvvmCross.Binding.Bindings
                     notifier.PropertyChanged += handler;
                     _unsubscribe.Add(() => notifier.PropertyChanged -= handler);
                 }
-                current = Property(current, name)?.GetValue(current);
+                if (name.StartsWith("[", StringComparison.Ordinal) && current is System.Collections.Specialized.INotifyCollectionChanged collection)
+                {
+                    System.Collections.Specialized.NotifyCollectionChangedEventHandler handler = (s, e) =>
+                    {
+                        Subscribe();
+                        Changed?.Invoke();
+                    };
+                    collection.CollectionChanged += handler;
+                    _unsubscribe.Add(() => collection.CollectionChanged -= handler);
+                }
+                TryStep(current, name, out current);
             }
         }
 
@@ -259,11 +288,7 @@ namespace Cirrious.MvvmCross.Binding.Bindings
             value = _literal ?? _root;
             if (_literal != null) return true;
             foreach (var part in _parts)
-            {
-                var property = value == null ? null : Property(value, part);
-                if (property == null) return false;
-                value = property.GetValue(value);
-            }
+                if (!TryStep(value, part, out value)) return false;
             return true;
         }
 
@@ -271,7 +296,7 @@ namespace Cirrious.MvvmCross.Binding.Bindings
         {
             if (_parts.Length == 0) return;
             var owner = _root;
-            for (var i = 0; i < _parts.Length - 1 && owner != null; i++) owner = Property(owner, _parts[i])?.GetValue(owner);
+            for (var i = 0; i < _parts.Length - 1 && owner != null; i++) TryStep(owner, _parts[i], out owner);
             var property = owner == null ? null : Property(owner, _parts[_parts.Length - 1]);
             if (property != null && property.CanWrite && MvxTargetBinding.TryConvert(value, property.PropertyType, out var converted))
                 property.SetValue(owner, converted);

@@ -116,6 +116,14 @@ namespace Cirrious.CrossCore.Core
             else dispatcher.RequestMainThreadAction(action);
         }
     }
+
+    public static class MvxDisposableExtensions
+    {
+        public static void DisposeIfDisposable(this object thing)
+        {
+            (thing as IDisposable)?.Dispose();
+        }
+    }
 }
 
 namespace Cirrious.CrossCore.Platform

@@ -1,6 +1,5 @@
 using System;
 using Cirrious.CrossCore.Converters;
-using Elnono.AppFactory.Framework.Converters;
 using Elnono.MobileAzureManager.Core.Models;
 using Elnono.MobileAzureManager.Core.Resources;
 

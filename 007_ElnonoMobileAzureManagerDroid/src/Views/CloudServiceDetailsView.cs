@@ -19,7 +19,6 @@ using Elnono.MobileAzureManager.Core.Models;
 using Elnono.MobileAzureManager.Core.Services;
 using Elnono.MobileAzureManager.Core.ViewModels;
 using Elnono.MobileAzureManager.Droid.Activities;
-using Elnono.MobileAzureManager.Droid.AdapterViewHolders;
 using Elnono.MobileAzureManager.Droid.Common;
 using Elnono.MobileAzureManager.Droid.Controls;
 using Refractored.FabAndroid;

@@ -11,7 +11,6 @@ using Elnono.AppFactory.Framework.Core;
 using Elnono.AppFactory.Framework.Core.Diagnostics;
 using Elnono.AppFactory.Framework.Droid.Extensions;
 using Elnono.AppFactory.Framework.Mvvm;
-using Elnono.AppFactory.Framework.Mvvm.Messaging.Messages;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;

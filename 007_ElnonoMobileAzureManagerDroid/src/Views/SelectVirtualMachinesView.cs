@@ -4,13 +4,12 @@ using Android.Content;
 using Android.Views;
 using Elnono.AppFactory.Framework.Core.Services;
 using Elnono.AppFactory.Framework.Droid.Extensions;
+using Cirrious.MvvmCross.Binding.BindingContext;
 using Elnono.MobileAzureManager.Core.Analytics;
-using Elnono.MobileAzureManager.Core.Database;
 using Elnono.MobileAzureManager.Core.Droid.Services;
 using Elnono.MobileAzureManager.Core.Models;
 using Elnono.MobileAzureManager.Core.ViewModels;
 using Elnono.MobileAzureManager.Droid.Activities;
-using Elnono.MobileAzureManager.Droid.Application;
 using Elnono.MobileAzureManager.Droid.Converters;
 
 namespace Elnono.MobileAzureManager.Droid.Views

@@ -5,6 +5,7 @@ using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
 using Elnono.AppFactory.Framework.Droid.Extensions;
+using Cirrious.MvvmCross.Binding.BindingContext;
 using Elnono.AppFactory.Framework.Mvvm;
 using Elnono.MobileAzureManager.Core.Models;
 using Elnono.MobileAzureManager.Core.ViewModels;
