@@ -338,11 +338,15 @@ namespace Elnono.MobileAzureManager
 
         public virtual async Task<bool> RemovePublishSettingsAsync(string subscriptionId)
         {
-            // The certificate is removed by subscription id, while installs store it under the
-            // derived MAMCERT_ key.
+            // Installs store the certificate under the derived MAMCERT_ key, shared by all subscriptions of one file (the
+            // subscription id is the key of older installs): it goes with the last subscription that uses it.
+            var certKey = LocalStorage.LoadCertificateKeyForSubscription(subscriptionId);
             await CertificateManager.RemoveCertFromStoreAsync(subscriptionId);
             LocalStorage.RemoveSubscriptionId(subscriptionId);
             LocalStorage.RemoveSubscriptionAdmin(subscriptionId);
+            LocalStorage.RemoveCertificateKeyForSubscription(subscriptionId);
+            if (!string.IsNullOrEmpty(certKey) && LocalStorage.GetSubscriptionIds().All(id => LocalStorage.LoadCertificateKeyForSubscription(id) != certKey))
+                await CertificateManager.RemoveCertFromStoreAsync(certKey);
             MvxMessenger.Publish(new CertificateGotRemovedMessage(this));
             // Always reports success; any failure surfaces as an exception from the calls above.
             return true;

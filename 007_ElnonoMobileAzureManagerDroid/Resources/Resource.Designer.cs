@@ -199,9 +199,8 @@ namespace Elnono.MobileAzureManager.Droid
             public const int group_count = 0x7f090047;
             public const int group_details_price = 0x7f090048;
             public const int group_details_running = 0x7f090049;
-            public const int group_details_start = 0x7f09004a;
             public const int group_details_status = 0x7f09004b;
-            public const int group_details_stop = 0x7f09004c;
+            public const int group_details_toggle = 0x7f091402;
             public const int group_header_name = 0x7f09004d;
             public const int group_header_price = 0x7f09004e;
             public const int group_key = 0x7f09004f;
@@ -305,6 +304,7 @@ namespace Elnono.MobileAzureManager.Droid
             public const int vm_details_size = 0x7f0900b1;
             public const int vm_details_status = 0x7f0900b2;
             public const int vm_price = 0x7f0900b3;
+            public const int vm_size = 0x7f091401;
             public const int vm_status = 0x7f0900b4;
             public const int vm_toggle = 0x7f0900b5;
             public const int vms_action_delete = 0x7f0900b6;
@@ -318,6 +318,7 @@ namespace Elnono.MobileAzureManager.Droid
             public const int vms_grouped_by = 0x7f0900be;
             public const int vms_refresh = 0x7f0900bf;
             public const int website_check = 0x7f0900c0;
+            public const int website_delete = 0x7f091501;
             public const int website_details_location = 0x7f0900c1;
             public const int website_details_name = 0x7f0900c2;
             public const int website_details_refresh = 0x7f0900c3;
@@ -325,10 +326,13 @@ namespace Elnono.MobileAzureManager.Droid
             public const int website_details_start = 0x7f0900c5;
             public const int website_details_status = 0x7f0900c6;
             public const int website_details_stop = 0x7f0900c7;
+            public const int website_details_toggle = 0x7f091502;
             public const int website_group_title = 0x7f0900c8;
+            public const int website_hostnames = 0x7f091503;
             public const int website_location = 0x7f0900c9;
             public const int website_name = 0x7f0900ca;
             public const int website_status = 0x7f0900cb;
+            public const int website_toggle = 0x7f091504;
             public const int webSiteListView = 0x7f0900cc;
         }
 

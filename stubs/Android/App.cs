@@ -182,10 +182,12 @@ namespace Android.App
             _menuValid = false;
             if (_menuPosted) return;
             _menuPosted = true;
+            // As Android: an invalidation while the menu is being rebuilt (from OnCreateOptionsMenu) is dropped.
             Looper.MainLooper.Post(() =>
             {
-                _menuPosted = false;
                 if (!_menuValid && LifeState != State.Destroyed) GetOptionsMenu();
+                _menuPosted = false;
+                _menuValid = true;
             });
         }
 

@@ -389,7 +389,8 @@ namespace Android.Net
         public static Uri FromFile(Java.IO.File file) => new Uri(new System.Uri(file.AbsolutePath).AbsoluteUri);
 
         public string Scheme => _uri?.Scheme ?? (_text.IndexOf(':') is var i && i > 0 ? _text.Substring(0, i) : null);
-        public string Authority => _uri == null || _uri.Authority.Length == 0 ? null : _uri.Authority;
+        // As written: System.Uri lowercases host names, Android keeps them (content authorities are case-sensitive).
+        public string Authority => _uri == null || _uri.Authority.Length == 0 ? null : System.Text.RegularExpressions.Regex.Match(_text, "^[^:/?#]+://([^/?#]*)").Groups[1].Value;
         public string Host => _uri == null || _uri.Host.Length == 0 ? null : _uri.Host;
         public string Path => _uri == null ? _text : _uri.IsFile || _uri.AbsolutePath.StartsWith("/") ? System.Uri.UnescapeDataString(_uri.AbsolutePath) : null;
         public string Query => _uri == null || _uri.Query.Length == 0 ? null : System.Uri.UnescapeDataString(_uri.Query.Substring(1));

@@ -77,7 +77,8 @@ namespace Android.Runtime
                 var appType = TypesOf(app).FirstOrDefault(t => t.IsSubclassOf(typeof(Application)) && !t.IsAbstract) ?? typeof(Application);
                 Application = (Application)Activator.CreateInstance(appType);
                 Application.Current = Application;
-                ContentResolver.CreateProviders(TypesOf(app));
+                // The manifest declares the providers of the app and of the libraries it ships with.
+                ContentResolver.CreateProviders(app.GetReferencedAssemblies().Select(Assembly.Load).Prepend(app).SelectMany(TypesOf));
                 Application.OnCreate();
             });
         }

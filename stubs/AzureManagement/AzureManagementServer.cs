@@ -255,6 +255,9 @@ namespace AzureManagement
             var deallocate = (string)operation.Element(A + "PostShutdownAction") == "StoppedDeallocated";
             foreach (var role in roles)
                 SetPower(role, start, deallocate);
+            // As Azure: a deployment whose VMs are all stopped (deallocated) is Suspended; starting a VM runs it again.
+            if (start || deployment.Roles.All(r => r.InstanceStatus == "StoppedDeallocated"))
+                deployment.Status = start ? "Running" : "Suspended";
             return Accepted(202);
         }
 
@@ -376,7 +379,7 @@ namespace AzureManagement
                             El("LocalPort", e.LocalPort), El("Name", e.Name), El("Port", e.Port), El("Protocol", e.Protocol), El("Vip", vip)))))),
                     new XElement(A + "OSVirtualHardDisk", El("HostCaching", "ReadWrite"), El("SourceImageName", r.SourceImageName), El("OS", r.OS)),
                     El("RoleSize", r.Size)))),
-                El("SdkVersion", ""), El("Locked", false), El("RollbackAllowed", false),
+                El("SdkVersion", ""), El("Locked", d.Locked), El("RollbackAllowed", false),
                 string.IsNullOrEmpty(d.VirtualNetworkName) ? null : El("VirtualNetworkName", d.VirtualNetworkName),
                 new XElement(A + "VirtualIPs", d.VirtualIPs.Select(v => new XElement(A + "VirtualIP", El("Address", v), El("IsDnsProgrammed", true)))),
                 El("InternalDnsSuffix", d.InternalDnsSuffix));

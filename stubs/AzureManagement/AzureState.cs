@@ -40,6 +40,7 @@ namespace AzureManagement
         public string Name { get; set; }
         public string Slot { get; set; } = "Production";
         public string Status { get; set; }
+        public bool Locked { get; set; }
         public string PrivateId { get; set; }
         public string Url { get; set; }
         public string InternalDnsSuffix { get; set; }

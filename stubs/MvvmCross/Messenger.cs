@@ -74,12 +74,10 @@ namespace Cirrious.MvvmCross.Plugins.Messenger
     public class PluginLoader : IMvxPluginLoader
     {
         public static readonly PluginLoader Instance = new PluginLoader();
-        private bool _loaded;
 
+        // The plugin manager loads it once per setup (each app start gets its own hub).
         public void EnsureLoaded()
         {
-            if (_loaded) return;
-            _loaded = true;
             Mvx.RegisterSingleton<IMvxMessenger>(new MvxMessengerHub());
         }
     }

@@ -1241,7 +1241,7 @@ namespace Elnono.MobileAzureManager.Core.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Yes.
+        ///   Looks up a localized string similar to No.
         /// </summary>
         public static string UserMessage_StoppedDeploymentCantStartVMs_Command_No {
             get {
@@ -1250,7 +1250,7 @@ namespace Elnono.MobileAzureManager.Core.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to No.
+        ///   Looks up a localized string similar to Yes.
         /// </summary>
         public static string UserMessage_StoppedDeploymentCantStartVMs_Command_Yes {
             get {

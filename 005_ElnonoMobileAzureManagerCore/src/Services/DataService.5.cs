@@ -54,12 +54,12 @@ namespace Elnono.MobileAzureManager.Core.Services
                     {
                         success = await this.DeleteDeploymentAsync(keepHarddisks, virtualMachine);
                     }
-                    catch (CommunicationException e)
+                    catch (ConfigurationException e)
                     {
-                        // Only a 404 is swallowed and counted as a failure; any other
-                        // communication error escapes and skips the cache updates below for
-                        // machines already deleted.
-                        if (e.Failure == CommunicationFailure.NotFound404)
+                        // Only a 404 (which the HTTP client throws as ConfigurationFailure.NotFound) is
+                        // swallowed and counted as a failure; any other error escapes and skips the
+                        // cache updates below for machines already deleted.
+                        if (e.Failure == ConfigurationFailure.NotFound)
                         {
                             //  Deployment not found. It could have been taken down manually or other means. Continue.
                             success = false;

@@ -87,9 +87,14 @@ namespace Elnono.MobileAzureManager.Core.Services
             ILogger logger = Dalveno.Logger;
             logger.LogVerbose("DataService: RemoveSubscriptionsAsync");
 
-            foreach (var subscription in subscriptions)
+            for (var i = 0; i < subscriptions.Length; i++)
             {
-                await _publishSettingsService.RemovePublishSettingsAsync(subscription.Id);
+                // Each removal starts a refresh of the subscriptions: the one of the previous removal ends first, and the
+                // cached list goes, so the next refresh loads anew instead of joining or reusing a load from before.
+                if (i > 0)
+                    await GetSubscriptionsAsync(true);
+                await _cachingService.InvalidateAsync(CacheKey.Subscriptions);
+                await _publishSettingsService.RemovePublishSettingsAsync(subscriptions[i].Id);
             }
         }
 

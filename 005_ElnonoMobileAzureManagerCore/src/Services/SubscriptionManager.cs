@@ -135,23 +135,23 @@ namespace Elnono.MobileAzureManager.Core.Services
                         _subscriptions.Add(sub);
                     }
                 }
-            }
 
-            // Any cached subscription that is absent from the message is removed. An empty message
-            // removes all of them.
-            var subscriptionsToRemove = GetItemsFromList1ThatAreNotInList2(_subscriptions, message.Subscriptions);
-            subscriptionsToRemove.ForEach(this.RemoveAzureSubscription);
-            foreach (var subscription in message.Subscriptions)
-            {
-                var put = _subscriptions.FirstOrDefault(s => s.Id == subscription.Id);
-                if (put == null)
+                // Any cached subscription that is absent from the message is removed. An empty message
+                // removes all of them. Still under the semaphore: two loads may report at once.
+                var subscriptionsToRemove = GetItemsFromList1ThatAreNotInList2(_subscriptions, message.Subscriptions);
+                subscriptionsToRemove.ForEach(this.RemoveAzureSubscription);
+                foreach (var subscription in message.Subscriptions)
                 {
-                    put = AzureSubscription.FromSubscription(subscription);
-                    _subscriptions.Add(put);
-                }
-                else
-                {
-                    put.Update(subscription);
+                    var put = _subscriptions.FirstOrDefault(s => s.Id == subscription.Id);
+                    if (put == null)
+                    {
+                        put = AzureSubscription.FromSubscription(subscription);
+                        _subscriptions.Add(put);
+                    }
+                    else
+                    {
+                        put.Update(subscription);
+                    }
                 }
             }
         }

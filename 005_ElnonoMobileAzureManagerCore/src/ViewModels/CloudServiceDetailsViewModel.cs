@@ -474,6 +474,7 @@ namespace Elnono.MobileAzureManager.Core.ViewModels
 						this.Deployment.Slot = deployment.Slot;
 						this.Deployment.Url = deployment.Url;
 						this.Deployment.Location = deployment.Location;
+						this.Deployment.Instances = deployment.Instances;
 					}
 					if (_deploymentUpdateCancelationTokenSource.IsCancellationRequested)
 						break;

@@ -173,6 +173,7 @@ namespace Elnono.MobileAzureManager.Core.ViewModels
 			oldItem.Url = newItem.Url;
 			oldItem.Location = newItem.Location;
 			oldItem.Price = newItem.Price;
+			oldItem.Instances = newItem.Instances;
 		}
 
 		protected override async Task<Deployment> UpdateItemAsync(Deployment item, bool forceRefresh)

@@ -403,10 +403,9 @@ namespace Elnono.MobileAzureManager.Core.ViewModels
                 return subscriptions;
             }
 
-            // The cached list is reused whenever it holds exactly one entry more than the input,
-            // so a list with the same count but different subscriptions gets the earlier totals
-            // and entries back.
-            if (_subscriptionsWithTotal != null && _subscriptionsWithTotal.Any() && _subscriptionsWithTotal.Count == subscriptions.Count + 1)
+            // The cached list is reused while it holds the same subscriptions after its combined
+            // entry, so the selection stays on the same instances until Subscriptions is replaced.
+            if (_subscriptionsWithTotal != null && _subscriptionsWithTotal.Any() && _subscriptionsWithTotal.Skip(1).SequenceEqual(subscriptions))
             {
                 return _subscriptionsWithTotal;
             }

@@ -182,8 +182,8 @@ namespace Elnono.MobileAzureManager.Core.ViewModels
 
         private async Task UnlockSelectedSubscriptionGroupAsync(IGrouping<string, Subscription> selectedSubscriptionGroup)
         {
-            // Ask for confirmation when the group contains locked subscriptions
-            if (selectedSubscriptionGroup != null && !selectedSubscriptionGroup.All(s => !s.LockedFromUsage))
+            // Ask for confirmation unless the group is already the only one in use
+            if (selectedSubscriptionGroup != null && this.Subscriptions.Any(s => s.LockedFromUsage == selectedSubscriptionGroup.Contains(s)))
             {
                 var confirmation = false;
 

@@ -28,10 +28,11 @@ namespace Elnono.MobileAzureManager.Core.ViewModels
         {
             _priceService = azurePriceService;
             EditMachineCustomFieldsCommand = new InvokerCommand(EditMachineCustomFields, () => VirtualMachine != null);
-            CancelEditingCommand = new InvokerCommand(() => IsInEditMode = false);
+            CancelEditingCommand = new InvokerCommand(() => { Description = VirtualMachine.Description; IsInEditMode = false; });
             SaveMachineCustomFieldsCommand = new InvokerCommandAsync(SaveMachineCustomFieldsAsync);
             ShowGroupSelectionCommand = new ProInvokerCommandAsync(ShowGroupSelectionAsync, () => VirtualMachine != null);
-            DeleteCommand = new ProInvokerCommandAsync<bool>(ConfirmDeleteAsync, keepHarddisks => VirtualMachine != null);
+            // The view passes true for "delete with disks"; ConfirmDeleteAsync takes keepHarddisks.
+            DeleteCommand = new ProInvokerCommandAsync<bool>(withDisks => ConfirmDeleteAsync(!withDisks), keepHarddisks => VirtualMachine != null);
             _vmUpdatedMessageToken = messenger.Subscribe<VirtualMachineUpdatedMessage>(OnVirtualMachineUpdated);
         }
 
@@ -65,7 +66,7 @@ namespace Elnono.MobileAzureManager.Core.ViewModels
             }
         }
 
-        // The description being edited; it reaches the machine only on save.
+        // The description shown and edited; it reaches the machine only on save.
         public string Description
         {
             get { return _description; }
@@ -93,6 +94,7 @@ namespace Elnono.MobileAzureManager.Core.ViewModels
             if (virtualMachine.PowerStatus == PowerStatus.Started)
                 virtualMachine.Price = _priceService.GetPrice(virtualMachine, CultureInfo.CurrentCulture.TwoLetterISOLanguageName);
             VirtualMachine = virtualMachine;
+            Description = virtualMachine.Description;
         }
 
         private void EditMachineCustomFields()

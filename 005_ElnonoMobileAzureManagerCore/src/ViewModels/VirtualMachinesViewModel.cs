@@ -39,7 +39,8 @@ namespace Elnono.MobileAzureManager.Core.ViewModels
 		{
 			SetGroupedByCommand = new ProInvokerCommand<VirtualMachineGrouping>(SetGroupedBy);
 			ShowGroupSelectionCommand = new ProInvokerCommandAsync(ShowGroupSelectionAsync, CanShowGroupSelection, int.MaxValue);
-			DeleteCommand = new ProInvokerCommandAsync<bool>(ConfirmDeleteVirtualMachinesAsync, CanDeleteCommandExecute, int.MaxValue);
+			// The views pass true for "delete with disks"; the delete methods take keepHarddisks.
+			DeleteCommand = new ProInvokerCommandAsync<bool>(withDisks => ConfirmDeleteVirtualMachinesAsync(!withDisks), CanDeleteCommandExecute, int.MaxValue);
 			_vmUpdatedMessageToken = messenger.Subscribe<VirtualMachineUpdatedMessage>(VirtualMachineUpdatedMessageReceived);
 			_vmRemovedMessageToken = messenger.Subscribe<VirtualMachineRemovedMessage>(VirtualMachineRemovedMessageReceived);
 		}

@@ -154,7 +154,7 @@ namespace Elnono.MobileAzureManager.Droid.Views
 			_actionSet.BindTrigger (vm => vm.Subscriptions, (SelectableCollection<Subscription> s) => {
 				if (s == null || !s.Any ())
 					mode.Finish ();
-			});
+			}, true);
 
 			_actionSet.Apply ();
 

@@ -48,6 +48,9 @@ namespace Elnono.MobileAzureManager.Droid.Views
             MenuInflater.Inflate(Resource.Menu.VirtualMachineDetails_Menu, menu);
             _deleteVmKeppDiskItem = menu.FindItem(Resource.Id.DeleteVmKeepDisk);
             _deleteVmDeleteDisksItem = menu.FindItem(Resource.Id.DeleteVmAndDisks);
+            // The status trigger may have run before the menu existed.
+            if (ViewModel != null && ViewModel.VirtualMachine != null)
+                EnableDeleteItems(ViewModel.VirtualMachine.VirtualMachineStatus);
         }
 
         protected override void OnStart()
@@ -123,19 +126,7 @@ namespace Elnono.MobileAzureManager.Droid.Views
 
             // The menu may not exist yet when this trigger first fires, so both items are
             // null-checked; any status other than the two stopped values disables deletion.
-            set.BindTrigger(vm => vm.VirtualMachine.VirtualMachineStatus,
-                status =>
-                {
-                    var enabled = status == VirtualMachineStatus.Stoped || status == VirtualMachineStatus.StopedDeallocated;
-                    if (_deleteVmKeppDiskItem != null)
-                    {
-                        _deleteVmKeppDiskItem.SetEnabled(enabled);
-                    }
-                    if (_deleteVmDeleteDisksItem != null)
-                    {
-                        _deleteVmDeleteDisksItem.SetEnabled(enabled);
-                    }
-                });
+            set.BindTrigger(vm => vm.VirtualMachine.VirtualMachineStatus, EnableDeleteItems);
 
             set.BindTrigger(vm => vm.VirtualMachine,
                 virtualMachine =>
@@ -156,6 +147,19 @@ namespace Elnono.MobileAzureManager.Droid.Views
                 });
 
             set.Apply();
+        }
+
+        private void EnableDeleteItems(VirtualMachineStatus status)
+        {
+            var enabled = status == VirtualMachineStatus.Stoped || status == VirtualMachineStatus.StopedDeallocated;
+            if (_deleteVmKeppDiskItem != null)
+            {
+                _deleteVmKeppDiskItem.SetEnabled(enabled);
+            }
+            if (_deleteVmDeleteDisksItem != null)
+            {
+                _deleteVmDeleteDisksItem.SetEnabled(enabled);
+            }
         }
     }
 }

@@ -22,12 +22,34 @@ namespace MobileAzureManager.Tests.App
             Directory.CreateDirectory(Path.Combine(_folder, "home", "Documents"));
             Set("MAM_SERVICE_URL", Server.BaseUrl);
             Set("MAM_SIGNIN_URL", Server.BaseUrl + "signin");
+            // Each fixture is a new app process: Dalveno's lazy services of an earlier app in this test process must not serve it.
+            Elnono.AppFactory.Framework.Core.Dalveno.UseSingletons = false;
             Phone.Start(typeof(Elnono.MobileAzureManager.Droid.Setup).Assembly);
+        }
+
+        // Ends the app as Android ends its process, lets the test change the device data folder, and starts it again.
+        public string Restart(Action<string> onDeviceData = null)
+        {
+            Phone.Stop();
+            onDeviceData?.Invoke(Path.Combine(_folder, "device"));
+            Phone.Start(typeof(Elnono.MobileAzureManager.Droid.Setup).Assembly);
+            return Screen;
         }
 
         public string Screen => Phone.Screen();
 
         public string Run(string command) => Phone.Run(command);
+
+        public static string SamplePath => Path.Combine(AppContext.BaseDirectory, "AzureManagementState", "sample.publishsettings");
+
+        // Passes the first-start dialogs (trial, tracking) and opens the sample .publishsettings (both subscriptions).
+        public string StartWithSampleImported()
+        {
+            Run("tap ok");
+            Run("tap ok");
+            Run("open " + SamplePath);
+            return Run("wait 1");
+        }
 
         private void Set(string name, string value)
         {

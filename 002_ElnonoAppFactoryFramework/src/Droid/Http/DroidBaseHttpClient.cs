@@ -233,7 +233,9 @@ namespace Elnono.AppFactory.Framework.Droid.Http
       }
 
       // Connection-level statuses are mapped before looking at any HTTP status code.
-      switch (webException.Status)
+      // .NET reports a refused or unreachable connection as UnknownError around an HttpRequestException (Mono: ConnectFailure).
+      var status = webException.Status == WebExceptionStatus.UnknownError && webException.InnerException is System.Net.Http.HttpRequestException { HttpRequestError: System.Net.Http.HttpRequestError.ConnectionError } ? WebExceptionStatus.ConnectFailure : webException.Status;
+      switch (status)
       {
         case WebExceptionStatus.RequestCanceled:
           throw new CommunicationException(CommunicationFailure.Timeout);

@@ -104,6 +104,15 @@ namespace Elnono.MobileAzureManager.Core.Droid.Presenter
                     }
                 }
             }
+            else if (hint is CloseApplicationNavigationHint)
+            {
+                // Finishes every open activity, the top one first, so the app is left.
+                for (int i = _activityList.Count - 1; i >= 0; --i)
+                {
+                    _activityList[i].Finish();
+                }
+                return;
+            }
             base.ChangePresentation(hint);
         }
 

@@ -12,7 +12,7 @@ namespace Elnono.MobileAzureManager.Core.Droid.Provider
     /// <summary>
     /// Google Play billing for the screen in front: connects to the store when a purchasing screen resumes,
     /// loads the app's products and the user's purchases, and publishes InAppBillingBoughtItemsChangedMessage
-    /// whenever the owned products differ from the ones known before.
+    /// whenever a later load finds owned products other than the ones loaded before.
     /// </summary>
     public class InAppBillingProvider : IInAppBillingProvider
     {
@@ -20,6 +20,7 @@ namespace Elnono.MobileAzureManager.Core.Droid.Provider
         private ICanPurchase _canPurchase;
         private InAppBillingServiceConnection _connection;
         private TaskCompletionSource<bool> _connected = new TaskCompletionSource<bool>();
+        private bool _opened, _loaded;
 
         public InAppBillingProvider(IMvxMessenger messenger)
         {
@@ -38,6 +39,7 @@ namespace Elnono.MobileAzureManager.Core.Droid.Provider
 
             Disconnect();
             _canPurchase = iCanPurchase;
+            _opened = true;
             await TryReconnect();
         }
 
@@ -71,9 +73,10 @@ namespace Elnono.MobileAzureManager.Core.Droid.Provider
             return _connected.Task;
         }
 
+        // Until the first screen has opened the store connection (at app start), callers wait for it.
         public Task<bool> WaitForConnectionAsync()
         {
-            return _canPurchase == null ? Task.FromResult(false) : _connected.Task;
+            return _canPurchase == null && _opened ? Task.FromResult(false) : _connected.Task;
         }
 
         public async Task BuyProductAsync(string productId)
@@ -118,8 +121,10 @@ namespace Elnono.MobileAzureManager.Core.Droid.Provider
             var changed = !bought.Select(p => p.ProductId).OrderBy(p => p).SequenceEqual(BoughtProducts.Select(p => p.ProductId).OrderBy(p => p));
             BoughtProducts = bought;
 
-            if (changed)
+            // The first load learns what is owned; later loads report changes (purchases).
+            if (changed && _loaded)
                 _messenger.Publish(new InAppBillingBoughtItemsChangedMessage(this));
+            _loaded = true;
         }
 
         private void Disconnect()
