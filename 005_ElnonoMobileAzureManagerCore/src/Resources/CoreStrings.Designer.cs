@@ -1529,7 +1529,7 @@ namespace Elnono.MobileAzureManager.Core.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Pro version.
+        ///   Looks up a localized string similar to Pro version {0}.
         /// </summary>
         public static string View_About_Label_ProVersion {
             get {
@@ -1538,7 +1538,7 @@ namespace Elnono.MobileAzureManager.Core.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Standard version.
+        ///   Looks up a localized string similar to Standard version {0}.
         /// </summary>
         public static string View_About_Label_StandardVersion {
             get {
@@ -1562,7 +1562,7 @@ namespace Elnono.MobileAzureManager.Core.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Trial version.
+        ///   Looks up a localized string similar to Trial version {0} ({1} days left).
         /// </summary>
         public static string View_About_Label_TrialVersion {
             get {

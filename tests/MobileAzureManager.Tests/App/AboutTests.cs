@@ -63,7 +63,7 @@ namespace MobileAzureManager.Tests.App
             Assert.Contains("dialog \"Nutzungsdaten\"", app.Screen);
             app.Run("tap ok");
             app.Run("tap ok");
-            Assert.Contains(Label + "\"Trial version\"", About(app));
+            Assert.Contains(Label + "\"Trial version 1.0 (7 days left)\"", About(app));
             Assert.Contains("about_buy_pro Button", app.Screen);
 
             var again = app.Restart();
@@ -80,7 +80,7 @@ namespace MobileAzureManager.Tests.App
             using var app = Start();
             Assert.Contains(dialog, app.Restart(TrialStartedDaysAgo(8, secondTrialRecorded)));
             app.Run("tap ok");
-            Assert.Contains(Label + "\"" + label + "\"", About(app));
+            Assert.Contains(Label + "\"" + label, About(app));
             Assert.DoesNotContain("dialog", app.Restart());
         }
 
@@ -94,7 +94,7 @@ namespace MobileAzureManager.Tests.App
                 Assert.DoesNotContain("trial", app.Screen);
                 app.Run("tap ok");
                 var about = About(app);
-                Assert.Contains(Label + "\"Pro version\"", about);
+                Assert.Contains(Label + "\"Pro version 1.0\"", about);
                 Assert.DoesNotContain("about_buy_pro", about);
                 Assert.DoesNotContain("trial", about);
             }
@@ -118,9 +118,9 @@ namespace MobileAzureManager.Tests.App
             Assert.DoesNotContain("dialog", after);
             Assert.True(Logged("InAppBillingProvider: purchase of 'proversion' was not completed."));
 
-            Assert.Contains(Label + "\"Standard version\"", app.Run("tap nav_about"));
+            Assert.Contains(Label + "\"Standard version 1.0\"", app.Run("tap nav_about"));
             Assert.Contains("This feature is part of the Pro version.", app.Run("tap about_buy_pro"));
-            Assert.Contains(Label + "\"Standard version\"", app.Run("tap ok"));
+            Assert.Contains(Label + "\"Standard version 1.0\"", app.Run("tap ok"));
         }
 
         [Fact]
@@ -156,7 +156,7 @@ namespace MobileAzureManager.Tests.App
             var screen = app.Run("tap about_redeem_voucher");
             Assert.DoesNotContain("dialog", screen);
             Assert.DoesNotContain("about_voucher_layout", screen);
-            Assert.Contains(Label + "\"Standard version\"", screen);
+            Assert.Contains(Label + "\"Standard version 1.0\"", screen);
             Assert.True(Logged("InAppBillingProvider: purchase of 'proversionvoucher' was not completed."));
         }
 
