@@ -94,6 +94,8 @@ namespace Elnono.MobileAzureManager.Droid.Views
             MenuInflater.Inflate(Resource.Menu.webSitesListMenu, menu);
             _menuItemSort = menu.FindItem(Resource.Id.miSort);
             _menuItemEdit = menu.FindItem(Resource.Id.miEdit);
+            // An empty list can be found before the menu exists; its mode could not be shown then (no menu items yet).
+            if (_viewModelModeUnlocked && ViewModel.IsInEmptyListMode) ActivateEmptyListMode();
         }
 
         public override bool OnOptionsItemSelected(IMenuItem item)

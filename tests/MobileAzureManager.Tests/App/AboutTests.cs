@@ -20,7 +20,7 @@ namespace MobileAzureManager.Tests.App
         const string Tracking = "View_About_ToggleAnalyticTrackingCheckBox CheckBox \"Send anonymous usage data\" checked=";
 
         // The trial start as the app stores it: UTC, invariant culture, in the default shared preferences.
-        static Action<string> TrialStartedDaysAgo(int days, bool secondTrialRecorded = true) => device =>
+        internal static Action<string> TrialStartedDaysAgo(int days, bool secondTrialRecorded = true) => device =>
         {
             var file = Path.Combine(device, "shared_prefs", "com.Elnono.MobileAzureManager.Droid_preferences.xml");
             var prefs = XDocument.Load(file);

@@ -111,6 +111,7 @@ namespace MobileAzureManager.Tests.App
             Assert.True(Storage.IsSubscriptionLocked(Test));
             Assert.False(Storage.IsSubscriptionLocked(Dev));
 
+            System.Threading.Thread.Sleep(1500); // requests the closed app still had in flight land before the log starts
             var log = new StringWriter();
             app.Server.Log = TextWriter.Synchronized(log);
             app.Restart();
