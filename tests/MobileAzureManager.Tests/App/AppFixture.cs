@@ -40,6 +40,14 @@ namespace MobileAzureManager.Tests.App
 
         public string Run(string command) => Phone.Run(command);
 
+        // The screen once it shows (or no longer shows) the text, polled for at most 10 s: for work the app finishes
+        // in the background after a command returned.
+        public string Until(string text, bool present = true)
+        {
+            for (var i = 0; i < 100 && Screen.Contains(text) != present; i++) System.Threading.Thread.Sleep(100);
+            return Screen;
+        }
+
         public static string SamplePath => Path.Combine(AppContext.BaseDirectory, "AzureManagementState", "sample.publishsettings");
 
         // Passes the first-start dialogs (trial, tracking) and opens the sample .publishsettings (both subscriptions).

@@ -20,18 +20,12 @@ namespace MobileAzureManager.Tests.App
         static ILocalStorageProvider Storage => Mvx.Resolve<ILocalStorageProvider>();
 
         // The screen once it shows the text (a step may still wait on the Azure stand-in), at most 10 s.
-        static string Until(AppFixture app, string text)
-        {
-            for (int i = 0; i < 100 && !app.Screen.Contains(text); i++) Thread.Sleep(100);
-            return app.Screen;
-        }
-
         static void OpenSubscriptionsAfterImport(AppFixture app)
         {
             app.StartWithSampleImported();
             app.Run("up");
             app.Run("tap nav_subscriptions");
-            Until(app, "subList SubscriptionSelectableListView rows=2");
+            app.Until("subList SubscriptionSelectableListView rows=2");
         }
 
         // J7: one row per subscription (name, status, admin) and one group per imported certificate; refresh shows what
@@ -53,7 +47,7 @@ namespace MobileAzureManager.Tests.App
             }
             app.Run("wait 1");
             app.Run("tap subscriptions_refresh");
-            screen = Until(app, "Test subscription | Inactive");
+            screen = app.Until("Test subscription | Inactive");
             Assert.Contains("Test subscription | Inactive | ops@contoso.test", screen);
             Assert.Contains("Dev subscription | Active | new@contoso.test", screen);
         }
@@ -72,7 +66,7 @@ namespace MobileAzureManager.Tests.App
             app.Run(select);
             Assert.Contains("Do you really want to delete", app.Run("menu action_remove"));
             app.Run("tap OK");
-            var screen = Until(app, $"subList SubscriptionSelectableListView rows={left}\n");
+            var screen = app.Until($"subList SubscriptionSelectableListView rows={left}\n");
             Assert.Contains($"subList SubscriptionSelectableListView rows={left}\n", screen);
             Assert.Equal(left, Storage.GetSubscriptionIds().Length);
             Assert.Equal(left, new[] { Dev, Test }.Count(id => Storage.LoadCertificateKeyForSubscription(id) == certKey));
@@ -115,7 +109,7 @@ namespace MobileAzureManager.Tests.App
             var log = new StringWriter();
             app.Server.Log = TextWriter.Synchronized(log);
             app.Restart();
-            screen = Until(app, "[0] Dev subscription |");
+            screen = app.Until("[0] Dev subscription |");
             Assert.Contains("usageLayout MvxListView rows=1", screen);
             Assert.Contains("GET /" + Dev + " ", log.ToString());
             Assert.DoesNotContain(Test, log.ToString());
@@ -146,10 +140,10 @@ namespace MobileAzureManager.Tests.App
             lock (app.Server.State) app.Server.State.Subscriptions.RemoveAt(1);
             app.Run("wait 1");
             app.Run("tap subscriptions_refresh");
-            var screen = Until(app, "Button1 Button \"Delete\"");
+            var screen = app.Until("Button1 Button \"Delete\"");
             Assert.Contains("dialog \"Error\":", screen);
             app.Run("tap " + answer);
-            screen = Until(app, "subList SubscriptionSelectableListView rows=1\n");
+            screen = app.Until("subList SubscriptionSelectableListView rows=1\n");
             Assert.Contains("rows=1\n  [0] Dev subscription | Active", screen);
             Assert.Equal(kept, Storage.GetSubscriptionIds().Contains(Test));
         }
@@ -168,7 +162,7 @@ namespace MobileAzureManager.Tests.App
             Assert.Contains($"addSubscriptionWebView WebView url={app.Server.BaseUrl}signin", screen);
 
             app.Run("link addSubscriptionWebView download");
-            screen = Until(app, "Test subscription |");
+            screen = app.Until("Test subscription |");
             Assert.Contains("(Elnono.MobileAzureManager.Droid.Views.OverviewView)", screen);
             Assert.Contains("Dev subscription |", screen);
             Assert.Equal(new[] { Dev, Test }, Storage.GetSubscriptionIds().OrderBy(id => id));

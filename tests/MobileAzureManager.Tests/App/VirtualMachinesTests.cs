@@ -24,13 +24,7 @@ namespace MobileAzureManager.Tests.App
             app.StartWithSampleImported();
             app.Run("up");
             app.Run("tap nav_virtual_machines");
-            return Until(app, "web2");
-        }
-
-        internal static string Until(AppFixture app, string text, bool present = true)
-        {
-            for (var i = 0; i < 50 && app.Screen.Contains(text) != present; i++) Thread.Sleep(100);
-            return app.Screen;
+            return app.Until("web2");
         }
 
         // The row of a list showing the VM (or group) with this name.
@@ -92,7 +86,7 @@ namespace MobileAzureManager.Tests.App
             app.Restart();
             app.Run("up");
             screen = app.Run("tap nav_virtual_machines");
-            Assert.Contains("vms_grouped_by TextView \"Location\"", Until(app, "West Europe"));
+            Assert.Contains("vms_grouped_by TextView \"Location\"", app.Until("West Europe"));
         }
 
         // Grouping and delete are Pro: after the trial, billing unpaid, the app asks to buy and changes nothing.
@@ -123,7 +117,7 @@ namespace MobileAzureManager.Tests.App
             lock (app.Server.State) { Vm(app, "web2").PowerState = "Stopped"; Vm(app, "web2").InstanceStatus = "StoppedDeallocated"; }
             app.Run("wait 1"); // a forced read takes the cache while it is younger than 1 s
             app.Run("tap vms_refresh");
-            screen = Until(app, "web2 | Stopped");
+            screen = app.Until("web2 | Stopped");
             Assert.Contains("web2 | Stopped virtual machine | Medium | webfarm | $0.000", screen);
             Assert.Contains("[0] $0.219", screen);
 
@@ -194,7 +188,7 @@ namespace MobileAzureManager.Tests.App
             app.Run(Row(screen, "row virtualMachines", "build1"));
             app.Run("menu " + item);
             screen = app.Run("tap OK");
-            Assert.Contains("The virtual machines will be removed.", Until(app, "will be removed"));
+            Assert.Contains("The virtual machines will be removed.", app.Until("will be removed"));
             Assert.DoesNotContain("web1 |", screen);
             Assert.DoesNotContain("build1 |", screen);
             Assert.Equal(new[] { "web2" }, Deployment(app, "webfarm").Roles.Select(r => r.RoleName));
@@ -216,7 +210,7 @@ namespace MobileAzureManager.Tests.App
             app.Run(Row(screen, "row virtualMachines", "sql1"));
             app.Run("menu vms_action_delete");
             app.Run("tap OK");
-            screen = Until(app, "could not be removed");
+            screen = app.Until("could not be removed");
             Assert.Contains("The virtual machines could not be removed.", screen);
             Assert.Contains("build1", screen.Substring(screen.IndexOf("could not be removed")));
             Assert.Contains("sql1", screen.Substring(screen.IndexOf("could not be removed")));
@@ -243,7 +237,7 @@ namespace MobileAzureManager.Tests.App
             app.Restart();
             app.Run("up");
             app.Run("tap nav_virtual_machines");
-            screen = app.Run(Row(Until(app, "web2"), "row virtualMachines", "web1"));
+            screen = app.Run(Row(app.Until("web2"), "row virtualMachines", "web1"));
             Assert.Contains("EditText EditText \"front end\" enabled=false", screen);
 
             app.Run("back");
@@ -252,7 +246,7 @@ namespace MobileAzureManager.Tests.App
             Assert.DoesNotContain("enabled=false", screen.Substring(screen.IndexOf("menu:")));
             app.Run("menu DeleteVmKeepDisk");
             app.Run("tap OK");
-            Assert.Contains("The virtual machine will be removed.", Until(app, "will be removed"));
+            Assert.Contains("The virtual machine will be removed.", app.Until("will be removed"));
             screen = app.Run("tap OK");
             Assert.Contains("Views.VirtualMachinesView", screen);
             Assert.DoesNotContain("build1 |", screen);

@@ -26,13 +26,7 @@ namespace MobileAzureManager.Tests.App
             app.StartWithSampleImported();
             app.Run("up");
             app.Run("tap nav_web_apps");
-            return Until(app, expected);
-        }
-
-        private static string Until(AppFixture app, string text)
-        {
-            for (var i = 0; i < 50 && !app.Screen.Contains(text); i++) Thread.Sleep(100);
-            return app.Screen;
+            return app.Until(expected);
         }
 
         private static SiteState Site(AppFixture app, string name)
@@ -99,7 +93,7 @@ namespace MobileAzureManager.Tests.App
             app.Restart();
             app.Run("up");
             app.Run("tap nav_web_apps");
-            screen = Until(app, "api-docs");
+            screen = app.Until("api-docs");
             Assert.All(rows, row => Assert.Contains(row, screen));
         }
 
@@ -160,7 +154,7 @@ namespace MobileAzureManager.Tests.App
             }
 
             app.Run("refresh swipeContainer");
-            var screen = Until(app, "api-docs");
+            var screen = app.Until("api-docs");
 
             Assert.Contains("rows=2", screen);
             Assert.Contains("[0] api-docs | Running | api-docs.azurewebsites.net | West US", screen);
