@@ -11,6 +11,7 @@ using Android.Runtime;
 using AzureManagement;
 using Elnono.MobileAzureManager.Droid.Views;
 using Xunit;
+using static MobileAzureManager.Tests.App.VirtualMachinesTests;
 
 namespace MobileAzureManager.Tests.App
 {
@@ -40,12 +41,6 @@ namespace MobileAzureManager.Tests.App
             return Plain(app.Screen);
         }
 
-        private static DeploymentState Deployment(AppFixture app, string name)
-        {
-            lock (app.Server.State)
-                return app.Server.State.Subscriptions.SelectMany(s => s.CloudServices).SelectMany(c => c.Deployments).FirstOrDefault(d => d.Name == name);
-        }
-
         private static void Set(AppFixture app, string name, string status, string power, string instance)
         {
             lock (app.Server.State)
@@ -54,13 +49,6 @@ namespace MobileAzureManager.Tests.App
                 deployment.Status = status;
                 deployment.Roles.ForEach(r => { r.PowerState = power; r.InstanceStatus = instance; });
             }
-        }
-
-        private static StringWriter Log(AppFixture app)
-        {
-            var log = new StringWriter();
-            app.Server.Log = TextWriter.Synchronized(log);
-            return log;
         }
 
         // One pass of the screen's 20-second list poll as its timer runs it every third time (every row), on a pool thread.
