@@ -3,6 +3,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using System.Threading.Tasks;
 using System.Xml;
 using System.Xml.Serialization;
@@ -221,10 +223,10 @@ namespace Elnono.MobileAzureManager
 
         private static string GetMamCertKey(string pfx)
         {
-            // The key depends on string.GetHashCode, so the same pfx text gives the same key only
-            // while the hash stays stable; two different certificates with colliding hashes would
-            // share one store key.
-            return "MAMCERT_" + pfx.GetHashCode();
+            // The key is a number taken from the SHA-256 of the pfx text, so the same file gives the
+            // same key in every run; two different certificates with colliding numbers would share
+            // one store key.
+            return "MAMCERT_" + BitConverter.ToInt32(SHA256.HashData(Encoding.UTF8.GetBytes(pfx)), 0);
         }
 
         protected async Task ImportSubscriptionFromXmlNodes(XmlNode subscriptionNodes, bool installNew, string certKey,

@@ -1,6 +1,8 @@
 using System.IO;
+using System.Xml.Linq;
 using Cirrious.CrossCore;
 using Elnono.MobileAzureManager.Core.Providers;
+using MobileAzureManager.Tests.Platform;
 using Xunit;
 
 namespace MobileAzureManager.Tests.App
@@ -33,6 +35,17 @@ namespace MobileAzureManager.Tests.App
             screen = app.Run("wait 1");
             Assert.Contains("Dev subscription |", screen);
             Assert.Contains("Test subscription |", screen);
+        }
+
+        // Both subscriptions of the sample point at the key of its one certificate, a key that is the same in every run.
+        [Fact]
+        public void OpeningTheSample_StoresTheCertificateKeyOfTheFile_ForBothSubscriptions()
+        {
+            using var app = new AppFixture();
+            app.StartWithSampleImported();
+            var key = PublishSettingsServiceTests.Key(XDocument.Load(AppFixture.SamplePath).Root.Element("PublishProfile").Attribute("ManagementCertificate").Value);
+            var storage = Mvx.Resolve<ILocalStorageProvider>();
+            Assert.Equal(new[] { key, key }, new[] { storage.LoadCertificateKeyForSubscription(Dev), storage.LoadCertificateKeyForSubscription(Test) });
         }
 
         // A file without PublishData/PublishProfile imports nothing and ends in the unexpected-error dialog.

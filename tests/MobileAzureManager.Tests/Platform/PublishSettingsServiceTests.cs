@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Generic;
+using System.Security.Cryptography;
+using System.Text;
 using System.Threading.Tasks;
 using Cirrious.CrossCore;
 using Cirrious.MvvmCross.Plugins.Messenger;
@@ -41,7 +44,8 @@ namespace MobileAzureManager.Tests.Platform
             _token = messenger.Subscribe<NewCertificateImportedMessage>(m => _imported++);
         }
 
-        private static string Key(string pfx) => "MAMCERT_" + pfx.GetHashCode();
+        // The store key of a certificate: the same number in every run (not string.GetHashCode, which differs per process).
+        internal static string Key(string pfx) => "MAMCERT_" + BitConverter.ToInt32(SHA256.HashData(Encoding.UTF8.GetBytes(pfx)), 0);
 
         [Fact]
         public async Task SchemaOne_InstallsTheProfileCertificateOnce_ForEverySubscription()
