@@ -309,7 +309,7 @@ namespace Elnono.MobileAzureManager.Core.ViewModels
 			{
 				group.SelectedItemChanged += this.OnSelectedItemChanged;
 
-				var grp = group as MamVirtualMachineGroup;
+				var grp = group as MamGroup<string, VirtualMachine>;
 				if (grp != null)
 					grp.Price = group.Where (virtualMachine => virtualMachine.PowerStatus == PowerStatus.Started).Sum (virtualMachine => GetPrice (virtualMachine));
 			}
