@@ -232,7 +232,7 @@ namespace AzureManagement
                 return Error(400, "BadRequest", "The deployment status must be Running or Suspended.");
             deployment.Status = status;
             foreach (var role in deployment.Roles)
-                SetPower(role, status == "Running", false);
+                SetPower(role, status == "Running", role.InstanceStatus == "StoppedDeallocated");
             return Accepted(202);
         }
 

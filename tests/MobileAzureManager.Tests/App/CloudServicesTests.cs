@@ -75,7 +75,7 @@ namespace MobileAzureManager.Tests.App
             Assert.Contains("cloud_services_listview CloudServiceSelectableListView rows=4", screen);
             Assert.Contains("[0] api | api | Ready role | Production | 2/2 | http://api.cloudapp.net/ | West US | $0.120 |", screen);
             Assert.Contains("[1] buildagent | buildagent | Stopped (deallocated) | Production | 0/1 | http://buildagent.cloudapp.net/ | North Europe | $0.000 |", screen);
-            Assert.Contains("[2] sqlbox | sqlbox | Ready role | Production | 0/1 | http://sqlbox.cloudapp.net/ | East US | $0.000 |", screen);
+            Assert.Contains("[2] sqlbox | sqlbox | Stopped (deallocated) | Production | 0/1 | http://sqlbox.cloudapp.net/ | East US | $0.000 |", screen);
             Assert.Contains("[3] webfarm | webfarm | Ready role | Production | 2/2 | http://webfarm.cloudapp.net/ | West Europe | $0.297 |", screen);
 
             lock (app.Server.State)
