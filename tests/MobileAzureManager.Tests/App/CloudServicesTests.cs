@@ -20,8 +20,6 @@ namespace MobileAzureManager.Tests.App
     [Collection("Mvx")]
     public class CloudServicesTests
     {
-        private const string Dev = "/11111111-1111-1111-1111-111111111111/services/hostedservices/";
-
         private static string Open(AppFixture app)
         {
             app.StartWithSampleImported();
