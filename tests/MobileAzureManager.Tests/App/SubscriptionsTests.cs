@@ -105,9 +105,14 @@ namespace MobileAzureManager.Tests.App
             Assert.True(Storage.IsSubscriptionLocked(Test));
             Assert.False(Storage.IsSubscriptionLocked(Dev));
 
-            System.Threading.Thread.Sleep(1500); // requests the closed app still had in flight land before the log starts
+            // requests the closed app still had in flight land before the log starts: it starts after 2 s without any
+            // (the app's request queue polls every second)
             var log = new StringWriter();
-            app.Server.Log = TextWriter.Synchronized(log);
+            for (var i = 0; i < 10 && (i == 0 || log.ToString() != ""); i++)
+            {
+                app.Server.Log = TextWriter.Synchronized(log = new StringWriter());
+                System.Threading.Thread.Sleep(2000);
+            }
             app.Restart();
             screen = app.Until("[0] Dev subscription |");
             Assert.Contains("usageLayout MvxListView rows=1", screen);
