@@ -53,7 +53,7 @@ namespace Elnono.AppFactory.Framework.Core.Diagnostics
 
             _mvxTrace.Trace(Cirrious.CrossCore.Platform.MvxTraceLevel.Warning, MvxTracePrefix,
                 string.Format(" WARNING: Task[{0}]: {1} => Error: {2} {3}",
-                Task.CurrentId ?? 0, eventString, exception, failure), args);
+                Task.CurrentId ?? 0, eventString, EscapeBraces(exception, args), EscapeBraces(failure, args)), args);
         }
 
         public void LogWarning(string eventString, params object[] args)
@@ -68,7 +68,7 @@ namespace Elnono.AppFactory.Framework.Core.Diagnostics
             var failure = GetFailure(exception as AppException);
             _mvxTrace.Trace(Cirrious.CrossCore.Platform.MvxTraceLevel.Error, MvxTracePrefix,
                 string.Format(" ERROR: Task[{0}]: {1} => Error: {2} {3}",
-                Task.CurrentId ?? 0, eventString, exception, failure), args);
+                Task.CurrentId ?? 0, eventString, EscapeBraces(exception, args), EscapeBraces(failure, args)), args);
         }
 
         public void LogError(string eventString, params object[] args)
@@ -84,7 +84,7 @@ namespace Elnono.AppFactory.Framework.Core.Diagnostics
             // apart from errors.
             _mvxTrace.Trace(Cirrious.CrossCore.Platform.MvxTraceLevel.Error, MvxTracePrefix,
                 string.Format(" CRITICAL: Task[{0}]: {1} => Error: {2} {3}",
-                Task.CurrentId ?? 0, eventString, exception, failure), args);
+                Task.CurrentId ?? 0, eventString, EscapeBraces(exception, args), EscapeBraces(failure, args)), args);
         }
 
         public void LogCritical(string eventString, params object[] args)
@@ -114,6 +114,16 @@ namespace Elnono.AppFactory.Framework.Core.Diagnostics
                 return string.Format("Failure: {0}", failure);
             }
             return string.Empty;
+        }
+
+        /// <summary>
+        /// The trace formats the message with args only when there are args, so only then are the
+        /// braces of the exception text doubled.
+        /// </summary>
+        private static string EscapeBraces(object value, object[] args)
+        {
+            var text = value == null ? string.Empty : value.ToString();
+            return args == null || args.Length == 0 ? text : text.Replace("{", "{{").Replace("}", "}}");
         }
     }
 }
