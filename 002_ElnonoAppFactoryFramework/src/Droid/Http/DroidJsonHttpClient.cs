@@ -32,9 +32,8 @@ namespace Elnono.AppFactory.Framework.Droid.Http
     {
       var traceWriter = new MemoryTraceWriter();
       var serializer = new JsonSerializer { TraceWriter = traceWriter };
-      // Uses the shared setup, not SetupJsonSerializerForSerialize, so overriding that hook has no
-      // effect here.
-      SetupJsonSerializer(serializer);
+      // Uses the serialize-specific setup, which defaults to the shared setup.
+      SetupJsonSerializerForSerialize(serializer);
       try
       {
         // Disposing the writers flushes and closes the request stream, which must happen before
