@@ -27,7 +27,7 @@ namespace Elnono.AppFactory.Framework.Droid.Providers
                 // resource lookup.
                 if (key.Droid.StartsWith("Domain_") || key.Droid.StartsWith("CoreErrorMessages/"))
                 {
-                    return GetResxString(StringResNamespace, key.Droid);
+                    return GetResxString(StringResNamespace, key.Droid) ?? key.Droid;
                 }
                 // GetIdentifier returns 0 when the app package has no string resource with this
                 // name.
