@@ -25,9 +25,9 @@ namespace Elnono.AppFactory.Framework.Services
         /// </summary>
         private const int LogMaxDayAge = 2;
         /// <summary>
-        /// "hh" is the 12-hour clock with no AM/PM marker, so 09:00 and 21:00 both print as 09.
+        /// "HH" is the 24-hour clock, so 09:00 and 21:00 print as 09 and 21.
         /// </summary>
-        private const string LogDatetimeFormat = "dd/MM/yyyy hh:mm:ss.ff";
+        private const string LogDatetimeFormat = "dd/MM/yyyy HH:mm:ss.ff";
         private readonly string _tempDirectoryPath = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
         /// <summary>
         /// Entries are queued as deferred text builders; formatting runs later on the writer loop,
@@ -143,9 +143,17 @@ namespace Elnono.AppFactory.Framework.Services
             stringBuilder.Append(" | ");
             stringBuilder.Append("Task[").Append(taskId).Append("]");
             stringBuilder.Append(": ");
-            // A format error here (e.g. "{1}" with one arg) surfaces when the entry is written and
-            // is turned into an error entry by WriteToLog.
-            stringBuilder.AppendFormat(eventString, args);
+            // A format error here (e.g. "{1}" with one arg) keeps the unformatted message text.
+            string message;
+            try
+            {
+                message = string.Format(eventString, args);
+            }
+            catch (FormatException)
+            {
+                message = eventString;
+            }
+            stringBuilder.Append(message);
 
             if (exception != null)
             {
