@@ -171,7 +171,7 @@ namespace Elnono.AppFactory.Framework.Mvvm
 			Dalveno.Logger.LogVerbose("BaseViewModel: SaveStateToBundle");
 			// SaveStateToBundle is synchronous, so it blocks until SaveStateAsync finishes and the
 			// bundle is filled before the override returns.
-			Task.WaitAll(Invoker.InvokeSafe(SaveStateAsync, state));
+			Task.WaitAll(Task.Run(() => Invoker.InvokeSafe(SaveStateAsync, state)));
 		}
 
 		/// <summary>
