@@ -26,6 +26,11 @@ namespace Elnono.MobileAzureManager.Core.AzureApi
 
         #endregion
 
+        /// <summary>
+        /// Serializes use of the continuation token header on shared clients.
+        /// </summary>
+        private static readonly SemaphoreSlim ContinuationHeaderLock = new SemaphoreSlim(1, 1);
+
         #region Methods
 
         /// <summary>
@@ -56,13 +61,14 @@ namespace Elnono.MobileAzureManager.Core.AzureApi
             // just for continuation
             do
             {
-                // set continuation token
-                if (!string.IsNullOrEmpty(continuationToken))
-                    restClient.DefaultRequestHeaders.AddCustomHeader(HttpHeaderContinuationToken, continuationToken);
+                await ContinuationHeaderLock.WaitAsync(cancelToken);
                 // The finally removes the header on every path, including an error return or an
                 // exception, so later requests on the shared client never carry a stale token.
                 try
                 {
+                    // set continuation token
+                    if (!string.IsNullOrEmpty(continuationToken))
+                        restClient.DefaultRequestHeaders.AddCustomHeader(HttpHeaderContinuationToken, continuationToken);
                     // The callback runs only for successful responses, so continuationToken is
                     // updated only after a page actually succeeded.
                     var azureResponse = await GetRedirectedContinuedResponseAsync<TAzureServiceResponse>(
@@ -91,8 +97,15 @@ namespace Elnono.MobileAzureManager.Core.AzureApi
                 }
                 finally
                 {
-                    // remove continuation token
-                    restClient.DefaultRequestHeaders.RemoveCustomHeader(HttpHeaderContinuationToken);
+                    try
+                    {
+                        // remove continuation token
+                        restClient.DefaultRequestHeaders.RemoveCustomHeader(HttpHeaderContinuationToken);
+                    }
+                    finally
+                    {
+                        ContinuationHeaderLock.Release();
+                    }
                 }
 
             } while (!string.IsNullOrEmpty(continuationToken));
