@@ -13,15 +13,15 @@ namespace Elnono.MobileAzureManager.Core.Extension
         public static T Limit<T>(this T value, T minValue, T maxValue) 
             where T : IComparable
         {
-            // CompareTo is tested against exactly -1 and 1, not against the sign, so a type whose
-            // CompareTo returns other negative or positive values passes through unlimited. With
-            // bounds 0 and 10, a value of 12 gives 10 only if CompareTo returns exactly 1.
-            if (value.CompareTo(minValue) == -1)
+            // CompareTo is tested against the sign, so a type whose CompareTo returns any
+            // negative or positive value is limited as well. With bounds 0 and 10, a value of 12
+            // gives 10.
+            if (value.CompareTo(minValue) < 0)
             {
                 return minValue;
             }
 
-            return value.CompareTo(maxValue) == 1 ? maxValue : value;
+            return value.CompareTo(maxValue) > 0 ? maxValue : value;
         }
 
         /// <summary>
@@ -31,7 +31,7 @@ namespace Elnono.MobileAzureManager.Core.Extension
             where T : IComparable
         {
             // Only the lower bound applies here; the value is never capped from above.
-            return value.CompareTo(minValue) == -1 ? minValue : value;
+            return value.CompareTo(minValue) < 0 ? minValue : value;
         }
     }
 }
