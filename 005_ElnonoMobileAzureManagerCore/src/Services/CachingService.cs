@@ -68,38 +68,31 @@ namespace Elnono.MobileAzureManager.Core.Services
 
         public async Task InvalidateAsync()
         {
+            var semaphoresToRelease = new List<SemaphoreSlim>();
+
             await this._entriesSemaphore.WaitAsync().ConfigureAwait(false);
 
             try
             {
-                var semaphoresToRelease = new List<SemaphoreSlim>();
-
-                // The dictionary lock is held throughout, so no entry can be added while the
-                // entries are being locked.
+                // The entries are collected and the dictionary cleared under the dictionary lock.
                 foreach (var entryKeyPair in this._entries)
                 {
                     semaphoresToRelease.Add(entryKeyPair.Value.Semaphore);
-                    // Taking every entry lock waits for in-flight reads and updates to finish
-                    // before the dictionary is cleared.
-                    await entryKeyPair.Value.Semaphore.WaitAsync().ConfigureAwait(false);
                 }
 
-                try
-                {
-                    this._entries.Clear();
-                }
-                finally
-                {
-                    // Release the acquired semaphores
-                    foreach (var semaphore in semaphoresToRelease.Where(semaphoreSlim => semaphoreSlim != null))
-                    {
-                        semaphore.Release();
-                    }
-                }
+                this._entries.Clear();
             }
             finally
             {
                 this._entriesSemaphore.Release();
+            }
+
+            // Taking each entry lock in turn, outside the dictionary lock, waits for in-flight
+            // reads and updates to finish.
+            foreach (var semaphore in semaphoresToRelease.Where(semaphoreSlim => semaphoreSlim != null))
+            {
+                await semaphore.WaitAsync().ConfigureAwait(false);
+                semaphore.Release();
             }
         } 
 
