@@ -306,7 +306,7 @@ namespace Elnono.MobileAzureManager.Core.Services
                     // touched. Each clone keeps ImageOs and CloudServiceProduct from that
                     // deployment's existing first instance, so that deployment must already hold
                     // at least one instance.
-                    foreach (var update in from deployment in deployments.ToList()
+                    foreach (var update in (from deployment in deployments.ToList()
                         where deployment.Id == virtualMachines.First().Deployment.Id
                         from vm in virtualMachines
                         select new
@@ -318,9 +318,9 @@ namespace Elnono.MobileAzureManager.Core.Services
                                 ImageOs = deployment.Instances.First().ImageOs,
                                 CloudServiceProduct = deployment.Instances.First().CloudServiceProduct,
                             }
-                        })
+                        }).ToList().GroupBy(u => u.Deployment))
                     {
-                        update.Deployment.Instances = update.CloneVm.ToList();
+                        update.Key.Instances = update.Select(u => u.CloneVm).ToList();
                     }
                 }
             }
