@@ -45,7 +45,7 @@ namespace Elnono.MobileAzureManager.Core.Services
 						// deallocated instances and updates the cache.
 						await this.StartAsync(deployment);
 
-						foreach (var di in virtualMachines)
+						foreach (var di in group)
 						{
 							di.PowerStatus = PowerStatus.Starting;
 							di.InstanceStatus = InstanceStatus.StartingVM;
@@ -75,7 +75,7 @@ namespace Elnono.MobileAzureManager.Core.Services
 					// The cache key covers subscription and cloud service, not the deployment, for
 					// example "Deployments_s1_svc" for subscription s1 and service svc.
 					string deploymentPrivatId = string.Format("Deployments_{0}_{1}", vm.SubsriptionId, vm.CloudServiceName);
-					foreach (var di in virtualMachines)
+					foreach (var di in group)
 					{
 						di.PowerStatus = PowerStatus.Starting;
 						di.InstanceStatus = InstanceStatus.StartingVM;
@@ -110,7 +110,7 @@ namespace Elnono.MobileAzureManager.Core.Services
 						RepeatOnExceptionPauseTime,
 						RepeatOnExceptionEvaluationCallback);
 
-					foreach (var di in virtualMachines)
+					foreach (var di in group)
 					{
 						di.PowerStatus = PowerStatus.Stopping;
 						di.InstanceStatus = InstanceStatus.StoppingVM;
