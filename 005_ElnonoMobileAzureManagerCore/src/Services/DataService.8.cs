@@ -64,7 +64,7 @@ namespace Elnono.MobileAzureManager.Core.Services
                         }
                     }).Unwrap();
                 else
-                    task = Task.Factory.StartNew(() =>
+                    task = Task.Factory.StartNew(async () =>
                     {
                         // Fast path builds the subscription from local storage only, with no
                         // network call.
@@ -75,8 +75,8 @@ namespace Elnono.MobileAzureManager.Core.Services
                             LockedFromUsage = _localStorageProvider.IsSubscriptionLocked(id),
                             Admin = _localStorageProvider.GetSubscriptionAdmin(id),
                         };
-                        AddToListTaskSafe(getSubscriptionsSemaphore, subscriptions1, subscription);
-                    });
+                        await AddToListTaskSafe(getSubscriptionsSemaphore, subscriptions1, subscription);
+                    }).Unwrap();
                 tasks.Add(task);
             }
             await Task.WhenAll(tasks);
