@@ -217,7 +217,14 @@ namespace Elnono.MobileAzureManager.Core.Services
         {
             // Same key format as GetDeploymentsAsync, for example "GetDeployments(sub1,svc)".
             string key = "GetDeployments(" + subscriptionId + "," + cloudServiceName + ")";
-            (await _cachingService.GetCachedValueForCallerAsync<IEnumerable<Deployment>>(key, this))?.ToList().RemoveAll(d => d.SubscriptionId == subscriptionId && d.CloudServiceName == cloudServiceName);
+            var cached = (await _cachingService.GetCachedValueForCallerAsync<IEnumerable<Deployment>>(key, this)) as ICollection<Deployment>;
+            if (cached != null && !cached.IsReadOnly)
+            {
+                foreach (var d in cached.Where(d => d.SubscriptionId == subscriptionId && d.CloudServiceName == cloudServiceName).ToList())
+                {
+                    cached.Remove(d);
+                }
+            }
         }
 
         public async Task DeleteVirtualMachineAsync(bool keepHarddisks, params VirtualMachine[] virtualMachines)
