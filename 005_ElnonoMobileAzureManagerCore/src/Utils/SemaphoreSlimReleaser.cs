@@ -28,12 +28,11 @@ namespace Elnono.MobileAzureManager.Core.Utils
         }
 
         /// <summary>
-        /// Waits at most one millisecond and ignores whether the semaphore was entered, yet Dispose
-        /// still releases it.
+        /// Waits without a timeout until the semaphore is entered.
         /// </summary>
         public static SemaphoreSlimReleaser Create(SemaphoreSlim semaphoreToRelease)
         {
-            semaphoreToRelease.Wait(1);
+            semaphoreToRelease.Wait();
             return new SemaphoreSlimReleaser(semaphoreToRelease);
         }
 
