@@ -966,7 +966,7 @@ namespace Elnono.MobileAzureManager.Core.ViewModels
 			base.OnLicenseChangedMessageReceived(message);
 			// A licence change can change which subscriptions are unlocked, so the items are
 			// reloaded with forceRefresh set to true. This refresh does not reload Subscriptions.
-			await RefreshItemsAsync(true);
+			await Invoker.InvokeSafe(async () => await RefreshItemsAsync(true), null);
 		}
 
 		/// <summary>
