@@ -359,6 +359,12 @@ namespace Elnono.MobileAzureManager.Core.ViewModels
 				this._privateId = Unescape (temp);
 
 			}
+			else
+			{
+				this._subscriptionId = this.Deployment.SubscriptionId;
+				this._cloudServiceName = this.Deployment.CloudServiceName;
+				this._privateId = this.Deployment.PrivatId;
+			}
 
 			Exception tileNavigationException = null;
 			try
@@ -408,7 +414,7 @@ namespace Elnono.MobileAzureManager.Core.ViewModels
 			if (_periodicDeploymentUpdateTask != null && !_periodicDeploymentUpdateTask.IsCompleted && _deploymentUpdateCancelationTokenSource != null)
 			{
 				//stopping here prevents the already started background update from getting started another time | not stopping here would result from multi tab scenario one stops update one resumes
-				this.StopPeriodicUpdate ();
+				_deploymentUpdateCancelationTokenSource.Cancel ();
 				Dalveno.Logger.LogVerbose ("CloudServiceDetailsViewModel: UpdateItemsAsync - StartPeriodicUpdate Waiting for running update task to stop...");
 				await this._periodicDeploymentUpdateTask;
 			}
