@@ -100,7 +100,8 @@ namespace Elnono.MobileAzureManager.Core.ViewModels
 				}
 			}
 			foreach (Subscription sub in Subscriptions)
-				sub.CloudServices = sub.CloudServices.Where(cs => toDelete.All(tcs => tcs.SubscriptionId != cs.SubscriptionId || tcs.CloudServiceName != cs.Name)).ToList();
+				if (sub.CloudServices != null)
+					sub.CloudServices = sub.CloudServices.Where(cs => toDelete.All(tcs => tcs.SubscriptionId != cs.SubscriptionId || tcs.CloudServiceName != cs.Name)).ToList();
 		}
 
 		/// <summary>
