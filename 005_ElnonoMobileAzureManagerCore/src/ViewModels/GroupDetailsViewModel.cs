@@ -194,6 +194,8 @@ namespace Elnono.MobileAzureManager.Core.ViewModels
             {
                 _isRunning = value;
                 RaisePropertyChanged(() => IsRunning);
+                StartGroupCommand.RaiseCanExecuteChanged();
+                StopGroupCommand.RaiseCanExecuteChanged();
             }
         }
 
@@ -487,6 +489,8 @@ namespace Elnono.MobileAzureManager.Core.ViewModels
 
             // Should be done automatically by property, doubled won't hurt ;)
             RemoveSelectedVirtualMachines.RaiseCanExecuteChanged();
+            StartGroupCommand.RaiseCanExecuteChanged();
+            StopGroupCommand.RaiseCanExecuteChanged();
         }
 
         protected override async Task InitializeAsync(IMvxBundle parameters)
