@@ -48,6 +48,7 @@ namespace Elnono.MobileAzureManager.Core.ViewModels
             CreateNewGroupCommand = new InvokerCommand(CreateNewGroup);
             SaveNewGroupCommand = new InvokerCommandAsync(SaveNewGroupAsync);
             QuickSelectGroupCommand = new InvokerCommand<SelectableGroupCollection<string, VirtualMachine>.Group>(QuickSelectGroup);
+            QuickSelectCommand = new InvokerCommand<SelectableGroupCollection<string, VirtualMachine>.Group>(QuickSelectGroup);
             SelectionModeCommand = new InvokerCommand(() => SelectionMode = !SelectionMode, () => Status != ViewModelStatus.Resetting && Groups != null && Groups.Count > 0);
             RemoveSelectedGroupsCommand = new InvokerCommandAsync(RemoveSelectedGroupsAsync, () => Status != ViewModelStatus.Resetting && Groups != null && Groups.SelectedItems != null && Groups.SelectedItems.Any());
 
