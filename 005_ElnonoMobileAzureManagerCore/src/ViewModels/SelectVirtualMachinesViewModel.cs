@@ -129,8 +129,8 @@ namespace Elnono.MobileAzureManager.Core.ViewModels
 
             if (modifiedVmGroupCount > 0)
             {
-                // Stays true if the dialog callback is never invoked, so saving then proceeds.
-                bool willUserContinue = true;
+                // Stays false if the dialog callback is never invoked, so saving then stops.
+                bool willUserContinue = false;
                 await MessageDialog.ShowConfirmDialogAsync(CoreStrings.UserMessage_VMSelectionOverwriteGroups_Title, CoreStrings.UserMessage_VMSelectionOverwriteGroups_Message, CoreStrings.UserMessage_VMSelectionOverwriteGroups_Command_Yes, CoreStrings.Global_NoCancel, (m) =>
                 {
                     willUserContinue = m; return Task.FromResult<Task>(null);

@@ -137,6 +137,11 @@ namespace MobileAzureManager.Tests.App
             app.Run(Row(app.Screen, "row groupsListview", "Db"));
             var screen = app.Run("menu tbDetails_add");
             Assert.Contains("| web1 |", screen);
+            // web1 is in Web already: leaving the overwrite warning without an answer saves nothing.
+            app.Run(Row(screen, "row selectVirtualMachinesList", "web1"));
+            Assert.Contains("Do you want to overwrite the custom tags?", app.Run("menu menu_accept"));
+            Assert.Contains("[x] | web1 |", app.Run("back"));
+            app.Run(Row(screen, "row selectVirtualMachinesList", "web1"));
             screen = app.Run("menu menu_hideGroupedVMs");
             Assert.DoesNotContain("| web1 |", screen);
             Assert.Contains("menu_showGroupedVMs \"Show grouped VMs\"", screen);
