@@ -675,6 +675,8 @@ namespace Elnono.MobileAzureManager.Core.ViewModels
 						newgroup.AddOrdered(item, CompareVMsByRoleInstanceName);
 						newgroup.Price = newgroup.Sum(vm => vm.Price);
 						group.Remove(item);
+						if (group is MamVirtualMachineGroup)
+							((MamVirtualMachineGroup)group).Price = group.Sum(vm => vm.Price);
 						if (group.SelectedItems.Remove(item))
 							newgroup.SelectedItems.Add(item);
 						// An empty group is dropped so that the list never shows a group header
@@ -778,6 +780,8 @@ namespace Elnono.MobileAzureManager.Core.ViewModels
 		{
 			var removedItems = message.GetItemsCopy();
 			Logger.LogVerbose("VirtualMachinesViewModel: VirtualMachineRemovedMessage => received");
+			if (Groups == null)
+				return;
 			foreach (var vmToDelete in removedItems)
 			{
 				var parentGroup = Groups.FirstOrDefault(g => g.Any(vm => vm.UniqueKey == vmToDelete.UniqueKey));
@@ -803,7 +807,7 @@ namespace Elnono.MobileAzureManager.Core.ViewModels
 			// This re-runs the grouping so that prices and group totals are recomputed after
 			// removals. The grouping drops groups that have become empty because no VM puts them
 			// back.
-			Groups = GroupBySelectedProperty(Groups);
+			InvokeOnMainThread(() => Groups = GroupBySelectedProperty(Groups));
 		}
 		#endregion
 

@@ -126,6 +126,13 @@ namespace MobileAzureManager.Tests.App
             screen = Poll(app);
             Assert.Contains("sql1 | Ready role | Large | sqlbox | $1.160", screen);
             Assert.Contains("[0] $1.379", screen);
+
+            // Grouped by power state, a VM the poll finds stopped moves to the Stopped group and takes its price along.
+            app.Run("menu vms_action_set_grouping");
+            Assert.Contains("[0] Started | $1.379", app.Run("row List 1"));
+            lock (app.Server.State) { Vm(app, "api1").PowerState = "Stopped"; Vm(app, "api1").InstanceStatus = "StoppedDeallocated"; }
+            screen = Poll(app);
+            Assert.Contains("[0] Started | $1.319", screen);
         }
 
         // Start only a stopped VM, stop only a started one, leave one on its way alone: the row toggle and the selection's
