@@ -665,6 +665,7 @@ namespace Elnono.MobileAzureManager.Core.ViewModels
             SwitchToSelectionModeAndSelectGroupCommand.RaiseHasChanged();
             SwitchToSelectionModeAndSelectWebSiteCommand.RaiseHasChanged();
             DeleteWebSitesCommand.RaiseHasChanged();
+            DeleteWebSiteCommand.RaiseHasChanged();
         }
 
         public override void RaiseModePropertiesHaveChanged()
