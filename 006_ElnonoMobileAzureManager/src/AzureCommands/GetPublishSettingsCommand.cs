@@ -26,6 +26,7 @@ namespace Elnono.MobileAzureManager.AzureCommands
                     using (var xmlTextWriter = new XmlTextWriter(stringWriter))
                     {
                         xml.WriteTo(xmlTextWriter);
+                        xmlTextWriter.Flush();
                         // Read inside the using blocks, after WriteTo, so the text comes from the
                         // writer before it is disposed.
                         responseMsg = stringWriter.ToString();
