@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -45,7 +46,7 @@ namespace Elnono.MobileAzureManager
 		/// Keyed by subscription id. Each entry carries the client certificate for its
 		/// subscription.
 		/// </summary>
-		readonly IDictionary<string, IHttpClient> _clients = new Dictionary<string, IHttpClient> ();
+		readonly IDictionary<string, IHttpClient> _clients = new ConcurrentDictionary<string, IHttpClient> ();
 		MvxSubscriptionToken _certRemovedToken;
 
 		public AzureRestApiDataProvider(ICertificateManager certificateManager,
