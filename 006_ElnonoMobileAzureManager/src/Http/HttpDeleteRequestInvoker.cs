@@ -69,17 +69,22 @@ namespace Elnono.MobileAzureManager.Http
         public Task InvokeAfterReceivedAsync(object webResponse)
         {
             int responseCode = -1;
-            // Any WebResponse counts as success, whatever its status code. Other objects,
-            // including null, fall through to the status-code check below.
+            // An HttpWebResponse has its status code checked below. Any other WebResponse counts
+            // as success. Other objects, including null, fall through to the status-code check below.
             WebResponse webRes = webResponse as WebResponse;
-            if (webRes != null)
+            HttpWebResponse httpRes = webRes as HttpWebResponse;
+            if (httpRes != null)
+            {
+                responseCode = (int)httpRes.StatusCode;
+            }
+            else if (webRes != null)
             {
                 this.Success = true;
                 return Task.FromResult((Task)null);
             }
 
-            // responseCode is never changed from -1 here, so Success is true only when the caller
-            // listed -1. A null list gives false, as does a call with no codes.
+            // For objects other than an HttpWebResponse responseCode stays -1, so Success is true
+            // only when the caller listed -1. A null list gives false, as does a call with no codes.
             this.Success = this._goodStatusCodes != null && this._goodStatusCodes.Any(s => s == responseCode);
             return Task.FromResult((Task)null);
         }
