@@ -145,10 +145,9 @@ namespace Elnono.MobileAzureManager
 
             for (var i = 0; i < subscriptionNodeList.Count; i++)
             {
-                // Only the first subscription installs the certificate (and may trigger the
-                // replace prompt); the later ones reuse the same certKey and are stored directly,
-                // so they never ask about existing ids.
-                await ImportSubscriptionFromXmlNodes(subscriptionNodeList[i], i == 0, certKey, pfx);
+                // Every subscription installs the certificate under the same certKey (and may
+                // trigger the replace prompt), so each one is checked for an existing id.
+                await ImportSubscriptionFromXmlNodes(subscriptionNodeList[i], true, certKey, pfx);
             }
 
             return true;

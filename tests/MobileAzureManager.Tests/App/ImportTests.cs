@@ -12,10 +12,11 @@ namespace MobileAzureManager.Tests.App
     {
         const string Dev = "11111111-1111-1111-1111-111111111111", Test = "22222222-2222-2222-2222-222222222222";
 
-        // Opening the sample imports both subscriptions; opening it again asks to replace the first one: Reload removes
-        // and re-adds it (it moves behind the other), Cancel keeps it as it was. Both stay stored either way.
+        // Opening the sample imports both subscriptions; opening it again asks to replace each one in turn: Reload removes
+        // and re-adds it (each moves behind the other, so the order ends as it began), Cancel keeps it as it was. Both
+        // stay stored either way.
         [Theory]
-        [InlineData("Reload", new[] { Test, Dev })]
+        [InlineData("Reload", new[] { Dev, Test })]
         [InlineData("Cancel", new[] { Dev, Test })]
         public void OpeningTheSample_ImportsBoth_AndOpeningAgainAsksToReplace(string answer, string[] storedIds)
         {
@@ -27,6 +28,7 @@ namespace MobileAzureManager.Tests.App
             screen = app.Run("open " + AppFixture.SamplePath);
             Assert.Contains("dialog \"Reload subscription\":", screen);
             Assert.Contains($"subscription {Dev} is already in use", screen);
+            Assert.Contains($"subscription {Test} is already in use", app.Run("tap " + answer));
             app.Run("tap " + answer);
             Assert.DoesNotContain("dialog", app.Run("wait 1"));
             Assert.Equal(storedIds, Mvx.Resolve<ILocalStorageProvider>().GetSubscriptionIds());

@@ -56,7 +56,7 @@ namespace MobileAzureManager.Tests.Platform
             var storage = _storage;
             Assert.Equal(new[] { "s1", "s2" }, storage.GetSubscriptionIds());
             Assert.Equal("Test", storage.GetSubscriptionName("s2"));
-            Assert.Equal(new[] { Key("QUJD") + "=QUJD" }, _installed);
+            Assert.Equal(new[] { Key("QUJD") + "=QUJD", Key("QUJD") + "=QUJD" }, _installed);
             Assert.Equal(Key("QUJD"), storage.LoadCertificateKeyForSubscription("s2"));
             Assert.Equal(1, _imported);
         }
