@@ -2,6 +2,7 @@ namespace Elnono.MobileAzureManager.Droid.Activities
 {
     using System;
     using System.Runtime.CompilerServices;
+    using System.Threading;
     using System.Threading.Tasks;
 
     using Android.App;
@@ -130,7 +131,14 @@ namespace Elnono.MobileAzureManager.Droid.Activities
             else
             {
                 _fullscreenLoading.Show();
-                Task.Run(() => RecreateViewModel());
+                Task.Run(() => RecreateViewModel()).ContinueWith(t =>
+                    {
+                        Dalveno.Logger.LogCritical("{0}: RecreateViewModel failed: {1}", GetType(), t.Exception);
+                        if (_fullscreenLoading != null)
+                        {
+                            _fullscreenLoading.Dismiss();
+                        }
+                    }, CancellationToken.None, TaskContinuationOptions.OnlyOnFaulted, TaskScheduler.FromCurrentSynchronizationContext());
             }
         }
 
@@ -145,7 +153,7 @@ namespace Elnono.MobileAzureManager.Droid.Activities
         private void RecreateViewModel()
         {
             Dalveno.Logger.LogVerbose("{0}: RecreateViewModel", GetType());
-            _fullscreenLoading.Show();
+            RunOnUiThread(() => _fullscreenLoading.Show());
             // At most the first two bundle parameters are passed on. With an empty array, both are
             // null.
             var parameters = ViewModel.GetBundleParameter();
