@@ -55,9 +55,8 @@ namespace Elnono.MobileAzureManager.Droid.Controls
 		public Android.Graphics.Color FontColor {
 			get { return _fontColor; }
 			set {
-				// The value given is treated as a colour resource id and resolved to an actual
-				// colour before it is stored.
-				_fontColor = Context.Resources.GetColor ((int) value);
+				// The value given is an actual colour and is stored as it is.
+				_fontColor = value;
 				SetFontColor ();
 			}
 		}
