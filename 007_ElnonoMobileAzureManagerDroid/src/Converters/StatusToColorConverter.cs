@@ -73,9 +73,8 @@ namespace Elnono.MobileAzureManager.Droid.Converters
 					case VirtualMachineStatus.Starting:						
 						return Resource.Color.TileBackground;
 					default:
-						// Unlike the other branches, this returns a Color value instead of a
-						// resource id.
-						return Color.Transparent;
+						// Like the other branches, this returns a resource id.
+						return Resource.Color.TileBackground;
 				}
 			}
 
