@@ -121,9 +121,9 @@ namespace Elnono.MobileAzureManager.Droid.Views
             _set.BindTrigger(vm => vm.Groups, groups =>
             {
                 EnableEditButton();
-                // An empty collection gets no CollectionChanged subscription, so groups added to
-                // it later do not reach GroupsChanged.
-                if (groups != null && groups.Count > 0)
+                // Any non-null collection, empty or not, gets a CollectionChanged subscription, so
+                // groups added to it later reach GroupsChanged.
+                if (groups != null)
                 {
                             // Subscribe CollectionChanged on groups
                             Events.Subscribe(() => { groups.CollectionChanged += GroupsChanged; },
@@ -155,7 +155,8 @@ namespace Elnono.MobileAzureManager.Droid.Views
 
         void GroupsChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
-            if (_actionOnGroupChanged != null && ViewModel != null && ViewModel.Groups.Count > 0)
+            EnableEditButton();
+            if (_actionOnGroupChanged != null && ViewModel != null)
             {
                 _actionOnGroupChanged(ViewModel.Groups);
             }
