@@ -129,7 +129,21 @@ namespace Elnono.MobileAzureManager.Droid.Views
 
             // The whole file is read as text, and its contents, not its path, are what get
             // published.
-            var fileContents = System.IO.File.ReadAllText(Intent.Data.Path);
+            string fileContents;
+            try
+            {
+                fileContents = System.IO.File.ReadAllText(Intent.Data.Path);
+            }
+            catch (System.IO.IOException)
+            {
+                Dalveno.Logger.LogVerbose("Publishsettings file could not be read.");
+                return;
+            }
+            catch (System.UnauthorizedAccessException)
+            {
+                Dalveno.Logger.LogVerbose("Publishsettings file could not be read.");
+                return;
+            }
 
             ViewModel.Status = ViewModelStatus.Loading;
             var messenger = Mvx.Resolve<IMvxMessenger>();

@@ -1,5 +1,7 @@
 using System.IO;
 using System.Xml.Linq;
+using Android.Content;
+using Android.Runtime;
 using Cirrious.CrossCore;
 using Elnono.MobileAzureManager.Core.Providers;
 using MobileAzureManager.Tests.Platform;
@@ -50,9 +52,10 @@ namespace MobileAzureManager.Tests.App
             Assert.Equal(new[] { key, key }, new[] { storage.LoadCertificateKeyForSubscription(Dev), storage.LoadCertificateKeyForSubscription(Test) });
         }
 
-        // A file without PublishData/PublishProfile imports nothing and ends in the unexpected-error dialog.
+        // A file without PublishData/PublishProfile imports nothing and ends in the unexpected-error dialog; a file that
+        // is gone when the app reads it imports nothing either, and the app keeps running.
         [Fact]
-        public void AFileWithoutPublishProfile_ImportsNothing()
+        public void AFileWithoutPublishProfile_OrOneThatCannotBeRead_ImportsNothing()
         {
             using var app = new AppFixture();
             app.Run("tap ok");
@@ -64,6 +67,11 @@ namespace MobileAzureManager.Tests.App
                 var screen = app.Run("open " + file);
                 Assert.Contains("dialog \"Unexpected error\":", screen);
                 Assert.Contains("usageLayout MvxListView rows=0", screen);
+                Assert.Empty(Mvx.Resolve<ILocalStorageProvider>().GetSubscriptionIds());
+
+                File.Delete(file);
+                AndroidHost.RunOnUiThread(() => AndroidHost.Launch(new Intent(Intent.ActionView, Android.Net.Uri.FromFile(new Java.IO.File(file)))));
+                Assert.DoesNotContain("crash:", app.Run("wait 1"));
                 Assert.Empty(Mvx.Resolve<ILocalStorageProvider>().GetSubscriptionIds());
             }
             finally { File.Delete(file); }
