@@ -97,7 +97,12 @@ namespace Elnono.MobileAzureManager.Droid.Views
             // The view model can still be null when the menu is built; the binding trigger applies
             // the state later.
             if (ViewModel != null)
-                SetVisibilityOfMenuItems(ViewModel.IgnoreGrouped);
+            {
+                if (_showGroupedItem != null)
+                    _showGroupedItem.SetVisible(ViewModel.IgnoreGrouped);
+                if (_hideGroupedItem != null)
+                    _hideGroupedItem.SetVisible(!ViewModel.IgnoreGrouped);
+            }
         }
 
         public override bool OnOptionsItemSelected(IMenuItem item)
