@@ -137,7 +137,7 @@ namespace Elnono.MobileAzureManager.Droid.Views
 				removeItem.SetEnabled (enabled);
 			},  true);
 
-			_actionSet.BindTrigger (vm => vm.SelectionMode, (SubscriptionsViewModelMode selectionMode) => {
+			_actionSet.BindTrigger (vm => vm.CurrentMode, (SubscriptionsViewModelMode selectionMode) => {
 				Dalveno.Logger.LogInformation ("BindTrigger SelectionMode!");
 
 				// Ending the action mode when the view model returns to Normal keeps the action
