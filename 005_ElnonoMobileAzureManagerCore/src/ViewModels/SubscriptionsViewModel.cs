@@ -533,7 +533,7 @@ namespace Elnono.MobileAzureManager.Core.ViewModels
         {
             base.OnLicenseChangedMessageReceived(message);
 
-            await this.RefreshSubscriptionAsync(true);
+            await Invoker.InvokeSafe(async () => await this.RefreshSubscriptionAsync(true), null);
         }
 
         /// <summary>
