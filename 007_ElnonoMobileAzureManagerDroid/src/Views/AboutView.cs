@@ -154,9 +154,11 @@ namespace Elnono.MobileAzureManager.Droid.Views
         {
             var set = this.CreateBindingSet<AboutView, AboutViewModel>();
             // Any change to IsProVersion or IsTrialPeriod rebuilds the whole label, since either
-            // one can change which format is used.
+            // one can change which format is used. The days left arrive after IsTrialPeriod, so
+            // they rebuild it too.
             set.BindTrigger<AboutView, AboutViewModel, bool>(vm => vm.IsProVersion, isProVersion => UpdateVersionNumberText(), false);
             set.BindTrigger<AboutView, AboutViewModel, bool>(vm => vm.IsTrialPeriod, isTrialPeriod => UpdateVersionNumberText(), false);
+            set.BindTrigger<AboutView, AboutViewModel, int>(vm => vm.TrialPeriodDaysLeft, daysLeft => UpdateVersionNumberText(), false);
             set.Apply();
         }
 

@@ -63,7 +63,9 @@ namespace MobileAzureManager.Tests.App
             Assert.Contains("dialog \"Nutzungsdaten\"", app.Screen);
             app.Run("tap ok");
             app.Run("tap ok");
-            Assert.Contains(Label + "\"Trial version 1.0 (7 days left)\"", About(app));
+            About(app);
+            // The days left come from the purchase service in the background, after the label first shows.
+            Assert.Contains(Label + "\"Trial version 1.0 (7 days left)\"", app.Until("(7 days left)"));
             Assert.Contains("about_buy_pro Button", app.Screen);
 
             var again = app.Restart();
