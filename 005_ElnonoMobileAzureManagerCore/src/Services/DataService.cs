@@ -56,7 +56,7 @@ namespace Elnono.MobileAzureManager.Core.Services
             _cachingService.RegisterUpdateTrigger(CacheServiceUpdateTrigger);
         }
 
-#if UNBUILT // first DataService generation: calls APIs that do not exist (caching AquireOrRefreshValueAsync/Notify, disk and SubscriptionLocked members); built versions are in DataService.3-.8
+#if UNBUILT // first DataService generation: calls APIs that do not exist (caching AquireOrRefreshValueAsync/Notify, disk and SubscriptionLocked members); built versions are in the other DataService files
         public async Task<IList<Subscription>> GetSubscriptionsAsync(bool refreshData = false)
         {
             Dalveno.Logger.LogVerbose("DataService: GetSubscriptions with refreshdata {0}", refreshData);
@@ -146,7 +146,7 @@ namespace Elnono.MobileAzureManager.Core.Services
             return Task.FromResult<Task>(null);
         }
 
-#if UNBUILT // first DataService generation: calls APIs that do not exist (caching AquireOrRefreshValueAsync/Notify, disk and SubscriptionLocked members); built versions are in DataService.3-.8
+#if UNBUILT // first DataService generation: calls APIs that do not exist (caching AquireOrRefreshValueAsync/Notify, disk and SubscriptionLocked members); built versions are in the other DataService files
         public async Task SaveVirtualMachineCustomGroupTag(string groupTag, params VirtualMachine[] instances)
         {
             Dalveno.Logger.LogVerbose("DataService: SaveVirtualMachineCustomGroupTag {0} to {1}", String.Join<VirtualMachine>(",", instances), groupTag);
@@ -182,7 +182,7 @@ namespace Elnono.MobileAzureManager.Core.Services
             return Task.FromResult<Task>(null);
         }
 
-#if UNBUILT // first DataService generation: calls APIs that do not exist (caching AquireOrRefreshValueAsync/Notify, disk and SubscriptionLocked members); built versions are in DataService.3-.8
+#if UNBUILT // first DataService generation: calls APIs that do not exist (caching AquireOrRefreshValueAsync/Notify, disk and SubscriptionLocked members); built versions are in the other DataService files
         public async Task RemoveFromGroup(params VirtualMachine[] instances)
         {
             await _localStorageProvider.RemoveVirtualMachinesFromGroups(instances);
@@ -427,7 +427,7 @@ namespace Elnono.MobileAzureManager.Core.Services
             return Task.FromResult<IList<string>>(groups);
         }
 
-#if UNBUILT // first DataService generation: calls APIs that do not exist (caching AquireOrRefreshValueAsync/Notify, disk and SubscriptionLocked members); built versions are in DataService.3-.8
+#if UNBUILT // first DataService generation: calls APIs that do not exist (caching AquireOrRefreshValueAsync/Notify, disk and SubscriptionLocked members); built versions are in the other DataService files
         public async Task RemoveSubscriptionsAsync(params Subscription[] subscriptions)
         {
             Debug.WriteLine("DataService->RemoveSubscriptionsAsync Task:{0} AmountToDelete:{1}", Task.CurrentId, subscriptions.Length);

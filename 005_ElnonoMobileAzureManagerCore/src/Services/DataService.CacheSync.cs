@@ -20,7 +20,7 @@ namespace Elnono.MobileAzureManager.Core.Services
     {
         #region Public methods and operators
         
-#if UNBUILT // duplicates of DataService.8 (GetPublishSettings reads a _publishSettingsRepository declared nowhere)
+#if UNBUILT // duplicates of DataService.SubscriptionLocking (GetPublishSettings reads a _publishSettingsRepository declared nowhere)
         public async Task LockSubscriptionsAsync(params string[] subscriptionIds)
         {
            await SetLockedFromUsageToSubscriptions(true, subscriptionIds);
@@ -54,7 +54,7 @@ namespace Elnono.MobileAzureManager.Core.Services
         private static readonly TimeSpan RepeatOnExceptionPauseTime = TimeSpan.FromSeconds(5);
 
 
-#if UNBUILT // credential-set version (repositories and credential factory that do not exist); built version in DataService.8
+#if UNBUILT // credential-set version (repositories and credential factory that do not exist); built version in DataService.SubscriptionLocking
         /// <summary>
         /// Runs one concurrent task per subscription id. The local lock flag is saved before
         /// anything is fetched, so the subscription itself stays marked even when no active copy
@@ -104,7 +104,7 @@ namespace Elnono.MobileAzureManager.Core.Services
 
         #region LoadSubscriptionsAsync
 
-#if UNBUILT // empty placeholder; the built CreateSubscriptionListAsync is in DataService.9
+#if UNBUILT // empty placeholder; the built CreateSubscriptionListAsync is in DataService.CacheLoaders
         private async Task<object> CreateSubscriptionListAsync()
         {
             ITrackTime trackTime = Analytics.StartTime("DataService.CreateSubscriptionListAsync");
@@ -184,7 +184,7 @@ namespace Elnono.MobileAzureManager.Core.Services
             }
         }
 
-#if UNBUILT // page-interaction versions (a _pageInteractionService declared nowhere); built versions in DataService.9
+#if UNBUILT // page-interaction versions (a _pageInteractionService declared nowhere); built versions in DataService.CacheLoaders
         private async Task HandleAppExceptionInRequest(AppException appException)
         {
             if (appException != null)
@@ -230,7 +230,7 @@ namespace Elnono.MobileAzureManager.Core.Services
 
         #region LoadDeploymentsAsync
 
-#if UNBUILT // repository/credential-set version (MemoryCache, CacheService, _deploymentRepository do not exist); built CreateDeploymentsAsync in DataService.9
+#if UNBUILT // repository/credential-set version (MemoryCache, CacheService, _deploymentRepository do not exist); built CreateDeploymentsAsync in DataService.CacheLoaders
         private async Task<object> CreateDeploymentsAsync(string subscriptionId, string cloudServiceName)
         {
             ITrackTime trackTime = Analytics.StartTime("DataService.LoadDeploymentsAsync");

@@ -15,7 +15,7 @@ namespace Elnono.MobileAzureManager.Core.Services
 {
     public partial class DataService : IDataService
     {
-#if UNBUILT // local-storage listing with a DisplayName, CachingKeys and _lastGetSubscriptions that do not exist; built GetSubscriptionsAsync is in DataService.3
+#if UNBUILT // local-storage listing with a DisplayName, CachingKeys and _lastGetSubscriptions that do not exist; built GetSubscriptionsAsync is in DataService.CachedReads
         /// <summary>
         /// Get all subscriptions
         /// </summary>

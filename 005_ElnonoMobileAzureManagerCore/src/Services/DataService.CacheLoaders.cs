@@ -188,7 +188,7 @@ namespace Elnono.MobileAzureManager.Core.Services
             return subscriptions;
         }
 
-#if UNBUILT // version built on SubscriptionFailure and AppException.Failure, which do not exist; built version in DataService.2
+#if UNBUILT // version built on SubscriptionFailure and AppException.Failure, which do not exist; built version in DataService.CacheSync
         private async Task HandleCreateSubscriptionListTaskErrors(Task GetSubscriptionFromApiTask, string subscriptionId, 
             Dictionary<string, Func<Task>> errorActions)
         {
