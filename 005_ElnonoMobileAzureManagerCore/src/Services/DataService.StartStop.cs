@@ -66,7 +66,7 @@ namespace Elnono.MobileAzureManager.Core.Services
 							vm.CloudServiceName,
 							vm.DeploymentName,
 							instances,
-							3,
+							RepeatOnExceptionMaxTries,
 							RepeatOnExceptionPauseTime,
 							RepeatOnExceptionEvaluationCallback);
 					}
@@ -106,7 +106,7 @@ namespace Elnono.MobileAzureManager.Core.Services
 						vm.CloudServiceName,
 						vm.DeploymentName,
 						names,
-						3,
+						RepeatOnExceptionMaxTries,
 						RepeatOnExceptionPauseTime,
 						RepeatOnExceptionEvaluationCallback);
 
@@ -139,7 +139,7 @@ namespace Elnono.MobileAzureManager.Core.Services
 						deployment.CloudServiceName,
 						deployment.Slot,
 						DeploymentStatus.Running,
-						3,
+						RepeatOnExceptionMaxTries,
 						RepeatOnExceptionPauseTime,
 						RepeatOnExceptionEvaluationCallback);
 
@@ -175,7 +175,7 @@ namespace Elnono.MobileAzureManager.Core.Services
 							vmWithData.CloudServiceName,
 							vmWithData.DeploymentName,
 							roleInstances.ToArray(),
-							3,
+							RepeatOnExceptionMaxTries,
 							RepeatOnExceptionPauseTime,
 							RepeatOnExceptionEvaluationCallback);
 					}

@@ -184,7 +184,7 @@ namespace Elnono.MobileAzureManager.Core.Services
                     if (instances.Length > 0)
                         await StopAsync(instances);
                     else
-                        await Invoker.InvokeRepeatOnException(_dataProvider.UpdateDeploymentStatus, deployment.SubscriptionId, deployment.CloudServiceName, deployment.Slot, DeploymentStatus.Suspended, 3, RepeatOnExceptionPauseTime, RepeatOnExceptionEvaluationCallback);
+                        await Invoker.InvokeRepeatOnException(_dataProvider.UpdateDeploymentStatus, deployment.SubscriptionId, deployment.CloudServiceName, deployment.Slot, DeploymentStatus.Suspended, RepeatOnExceptionMaxTries, RepeatOnExceptionPauseTime, RepeatOnExceptionEvaluationCallback);
                     // The cache key is per subscription and cloud service, for example
                     // "Deployments_abc_web" for subscription abc and service web.
                     var key = string.Format("Deployments_{0}_{1}", deployment.SubscriptionId, deployment.CloudServiceName);

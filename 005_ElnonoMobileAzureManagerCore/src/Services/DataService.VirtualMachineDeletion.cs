@@ -147,7 +147,7 @@ namespace Elnono.MobileAzureManager.Core.Services
                     //  the vm is not displayed.
                     this._deletedVMs.Add(virtualMachine.UniqueKey);
                 }
-            }, retries: 3, pauseTime: RepeatOnExceptionPauseTime,
+            }, retries: RepeatOnExceptionMaxTries, pauseTime: RepeatOnExceptionPauseTime,
             evaluationCallback: RepeatOnExceptionEvaluationCallback);
 
 
@@ -170,7 +170,7 @@ namespace Elnono.MobileAzureManager.Core.Services
                     virtualMachine.DeploymentName,
                     keepHarddisks);
 
-            }, retries: 3, pauseTime: RepeatOnExceptionPauseTime,
+            }, retries: RepeatOnExceptionMaxTries, pauseTime: RepeatOnExceptionPauseTime,
             evaluationCallback: RepeatOnExceptionEvaluationCallback);
 
             // Cache removal and the message happen only on success; a false result after retries

@@ -195,7 +195,7 @@ namespace Elnono.MobileAzureManager.Droid.Activities
             var itemId = item.ItemId;
             // The home/up button runs the same close command as the back button instead of the
             // default navigation.
-            if (itemId == 16908332)
+            if (itemId == Android.Resource.Id.Home)
             {
                 ViewModel.CloseCommand.Execute(null);
                 return true;

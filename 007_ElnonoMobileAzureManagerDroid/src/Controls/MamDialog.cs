@@ -53,7 +53,7 @@ namespace Elnono.MobileAzureManager.Droid.Controls
 		/// </summary>
 		public MamDialog(Context context) : base(context, Resource.Style.MyTransparentDialog)
 		{
-			Window.SetLayout(-1, -1);
+			Window.SetLayout(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
 			this.SetCancelable(false);
 			this.SetCanceledOnTouchOutside(false);
 		}
@@ -82,7 +82,7 @@ namespace Elnono.MobileAzureManager.Droid.Controls
 				_viewModel = currentActivity.ViewModel;
 			}
 
-			Window.SetLayout(-1, -1);
+			Window.SetLayout(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
 			this.SetCancelable(false);
 			this.SetCanceledOnTouchOutside(false);
 

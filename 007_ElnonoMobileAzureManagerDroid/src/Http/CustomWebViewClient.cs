@@ -35,7 +35,7 @@ namespace Elnono.MobileAzureManager.Droid.Http
         // For API level 21 and above
         public override WebResourceResponse ShouldInterceptRequest(WebView view, IWebResourceRequest request)
         {
-            if ((int)Build.VERSION.SdkInt >= 21)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 // Android 21 and later call this overload, while earlier versions call the string
                 // overload instead. The version checks keep each URL from being intercepted twice.
@@ -48,7 +48,7 @@ namespace Elnono.MobileAzureManager.Droid.Http
         [Obsolete("deprecated")]
         public override WebResourceResponse ShouldInterceptRequest(WebView view, string url)
         {
-            if ((int)Build.VERSION.SdkInt < 21)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.Lollipop)
             {
                 InterceptRequest(url);
             }
