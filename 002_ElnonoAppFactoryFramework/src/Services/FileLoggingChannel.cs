@@ -222,11 +222,11 @@ namespace Elnono.AppFactory.Framework.Services
                 return;
 
             var year = int.Parse(fileNameParts[0]);
-            var mounth = int.Parse(fileNameParts[1]);
+            var month = int.Parse(fileNameParts[1]);
             var day = int.Parse(fileNameParts[2]);
             // Throws for impossible dates such as 31 in a 30-day month; the caller's catch then
             // stops removal of the remaining files.
-            var createdDate = new DateTime(year, mounth, day);
+            var createdDate = new DateTime(year, month, day);
             var days = (DateTime.Now - createdDate).TotalDays;
             if (days > LogMaxDayAge)
             {

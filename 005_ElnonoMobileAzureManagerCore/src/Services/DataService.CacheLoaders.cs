@@ -31,12 +31,12 @@ namespace Elnono.MobileAzureManager.Core.Services
             string[] subscriptionIds = _localStorageProvider.GetSubscriptionIds();
             if (subscriptionIds.Length > 0)
             {
-                List<Task> GetSubscriptionFromApiTasks = new List<Task>();
-                List<string> GetSubscriptionFromApiIds = new List<string>();
+                List<Task> fetchTasks = new List<Task>();
+                List<string> fetchedIds = new List<string>();
                 
                 // A count of one lets only one task at a time change a shared list, since the
                 // fetch tasks below add to the same lists in parallel.
-                var slimpsempahore = new SemaphoreSlim(1);
+                var subscriptionsLock = new SemaphoreSlim(1);
 
                 for (int i = 0; i < subscriptionIds.Length; i++)
                 {
@@ -47,22 +47,22 @@ namespace Elnono.MobileAzureManager.Core.Services
                     {
                         var subscription = GetEmptySubscription(id);
                         subscription.LockedFromUsage = true;
-                        AddToListTaskSafe(slimpsempahore, subscriptions, subscription);
+                        AddToListTaskSafe(subscriptionsLock, subscriptions, subscription);
                     }
                     else
                     {
                         // Each unlocked subscription is fetched from the cloud data provider on the
                         // thread pool.
-                        var GetSubscriptionFromApiTask = Task.Run(async () =>
+                        var fetchTask = Task.Run(async () =>
                         {
                             var subscription = await _dataProvider.GetSubscriptionAsync(id);
-                            AddToListTaskSafe(slimpsempahore, subscriptions, subscription);
+                            AddToListTaskSafe(subscriptionsLock, subscriptions, subscription);
                        });
 
-                        GetSubscriptionFromApiTasks.Add(GetSubscriptionFromApiTask);
+                        fetchTasks.Add(fetchTask);
                         // Ids are added in step with the tasks, so an index into one list matches
                         // the same index in the other when faults are handled below.
-                        GetSubscriptionFromApiIds.Add(id);
+                        fetchedIds.Add(id);
                     }
                 }
 
@@ -70,7 +70,7 @@ namespace Elnono.MobileAzureManager.Core.Services
                 // is checked on its own afterwards.
                 try
                 {
-                    await Task.WhenAll(GetSubscriptionFromApiTasks);
+                    await Task.WhenAll(fetchTasks);
                 }
                 catch (Exception)
                 {
@@ -80,13 +80,13 @@ namespace Elnono.MobileAzureManager.Core.Services
                 // most once per subscription.
                 Dictionary<string, Func<Task>> actions = new Dictionary<string, Func<Task>>();
 
-                for (int i = 0; i < GetSubscriptionFromApiTasks.Count; i++)
+                for (int i = 0; i < fetchTasks.Count; i++)
                 {
-                    var bla = GetSubscriptionFromApiTasks[i];
-                    if (bla.IsFaulted)
+                    var fetchTask = fetchTasks[i];
+                    if (fetchTask.IsFaulted)
                     {
-                       var id = GetSubscriptionFromApiIds[i];
-                        await HandleCreateSubscriptionListTaskErrors(bla, id, actions);
+                       var id = fetchedIds[i];
+                        await HandleCreateSubscriptionListTaskErrors(fetchTask, id, actions);
                     }
                 }
 
@@ -137,9 +137,9 @@ namespace Elnono.MobileAzureManager.Core.Services
 
                                     // The summary entry from the list call is swapped for the
                                     // detailed one, both under the semaphore.
-                                    RemoveToListTaskSafe(slimpsempahore, sub1.CloudServices, cloudService);
+                                    RemoveToListTaskSafe(subscriptionsLock, sub1.CloudServices, cloudService);
 
-                                    AddToListTaskSafe(slimpsempahore, sub1.CloudServices, resultCloudServiceDetails);
+                                    AddToListTaskSafe(subscriptionsLock, sub1.CloudServices, resultCloudServiceDetails);
 
                                 });
                                 
@@ -189,7 +189,7 @@ namespace Elnono.MobileAzureManager.Core.Services
         }
 
 #if UNBUILT // version built on SubscriptionFailure and AppException.Failure, which do not exist; built version in DataService.CacheSync
-        private async Task HandleCreateSubscriptionListTaskErrors(Task GetSubscriptionFromApiTask, string subscriptionId, 
+        private async Task HandleCreateSubscriptionListTaskErrors(Task fetchTask, string subscriptionId, 
             Dictionary<string, Func<Task>> errorActions)
         {
             // If an error action is already queued for this id, the task is not awaited again.
@@ -199,7 +199,7 @@ namespace Elnono.MobileAzureManager.Core.Services
                 {
                     // Awaiting a faulted task rethrows its stored exception, so the catch below
                     // can read its failure type; only AppException is handled here.
-                    await GetSubscriptionFromApiTask;
+                    await fetchTask;
                 }
                 catch (AppException appException)
                 {

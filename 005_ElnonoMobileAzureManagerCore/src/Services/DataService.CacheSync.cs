@@ -171,16 +171,16 @@ namespace Elnono.MobileAzureManager.Core.Services
         /// The semaphore serializes Add calls on a collection that is shared by concurrent tasks.
         /// Release runs in finally, so a throwing Add does not leave the semaphore held.
         /// </summary>
-        private static void AddToListTaskSafe(SemaphoreSlim slimpsempahore, ICollection<Subscription> subscriptions1, Subscription sub)
+        private static void AddToListTaskSafe(SemaphoreSlim semaphore, ICollection<Subscription> subscriptions, Subscription sub)
         {
             try
             {
-                slimpsempahore.Wait();
-                subscriptions1.Add(sub);
+                semaphore.Wait();
+                subscriptions.Add(sub);
             }
             finally
             {
-                slimpsempahore.Release();
+                semaphore.Release();
             }
         }
 

@@ -18,8 +18,8 @@ namespace Elnono.MobileAzureManager.Core.Services
 
             // The key format must match the one built in RemoveDeploymentFromCache, or the two
             // methods touch different cache entries.
-            var cacheKeyVDeployments = string.Format("Deployments_{0}_{1}",virtualMachine.SubsriptionId,virtualMachine.CloudServiceName);
-            await _cachingService.UpdateValueBlockedAsync<VirtualMachine[]>(cacheKeyVDeployments, SyncVirtualMachinesInCache, new[] { virtualMachine });
+            var cacheKey = string.Format("Deployments_{0}_{1}",virtualMachine.SubsriptionId,virtualMachine.CloudServiceName);
+            await _cachingService.UpdateValueBlockedAsync<VirtualMachine[]>(cacheKey, SyncVirtualMachinesInCache, new[] { virtualMachine });
         }
 
 

@@ -74,14 +74,14 @@ namespace Elnono.MobileAzureManager.Core.Services
 					var list = group.ToList();
 					// The cache key covers subscription and cloud service, not the deployment, for
 					// example "Deployments_s1_svc" for subscription s1 and service svc.
-					string deploymentPrivatId = string.Format("Deployments_{0}_{1}", vm.SubsriptionId, vm.CloudServiceName);
+					string cacheKey = string.Format("Deployments_{0}_{1}", vm.SubsriptionId, vm.CloudServiceName);
 					foreach (var di in group)
 					{
 						di.PowerStatus = PowerStatus.Starting;
 						di.InstanceStatus = InstanceStatus.StartingVM;
 					}
 
-					await this._cachingService.UpdateValueBlockedAsync(deploymentPrivatId, this.SyncVirtualMachinesInCache, list);
+					await this._cachingService.UpdateValueBlockedAsync(cacheKey, this.SyncVirtualMachinesInCache, list);
 				}
 			}
 		}
@@ -98,7 +98,7 @@ namespace Elnono.MobileAzureManager.Core.Services
 
 					string[] names = group.Select(i => i.RoleInstanceName).ToArray();
 					var list = group.ToList();
-					string deploymentPrivatId = string.Format("Deployments_{0}_{1}", vm.SubsriptionId, vm.CloudServiceName);
+					string cacheKey = string.Format("Deployments_{0}_{1}", vm.SubsriptionId, vm.CloudServiceName);
 
 					await Invoker.InvokeRepeatOnException(
 						this._dataProvider.ShutdownVirtualMachinesAsync,
@@ -118,7 +118,7 @@ namespace Elnono.MobileAzureManager.Core.Services
 						di.Price = 0d;
 					}
 
-					await this._cachingService.UpdateValueBlockedAsync(deploymentPrivatId, this.SyncVirtualMachinesInCache, list);
+					await this._cachingService.UpdateValueBlockedAsync(cacheKey, this.SyncVirtualMachinesInCache, list);
 				}
 			}
 		}
@@ -143,12 +143,12 @@ namespace Elnono.MobileAzureManager.Core.Services
 						RepeatOnExceptionPauseTime,
 						RepeatOnExceptionEvaluationCallback);
 
-					string deploymentPrivatId = string.Format("Deployments_{0}_{1}", deployment.SubscriptionId, deployment.CloudServiceName);
+					string cacheKey = string.Format("Deployments_{0}_{1}", deployment.SubscriptionId, deployment.CloudServiceName);
 					// Status and lock are set only after the provider call has returned without an
 					// exception, so the cache reflects an accepted request.
 					deployment.Status = DeploymentStatus.Starting;
 					deployment.Locked = true;
-					await this._cachingService.UpdateValueBlockedAsync(deploymentPrivatId, SyncDeploymentInCache, deployment);
+					await this._cachingService.UpdateValueBlockedAsync(cacheKey, SyncDeploymentInCache, deployment);
 
 					var roleInstances = new List<string>();
 					foreach (var vm in deployment.Instances)
@@ -180,7 +180,7 @@ namespace Elnono.MobileAzureManager.Core.Services
 							RepeatOnExceptionEvaluationCallback);
 					}
 
-					await this._cachingService.UpdateValueBlockedAsync(deploymentPrivatId, this.SyncVirtualMachinesInCache, deployment.Instances);
+					await this._cachingService.UpdateValueBlockedAsync(cacheKey, this.SyncVirtualMachinesInCache, deployment.Instances);
 				}
 			}
 		}

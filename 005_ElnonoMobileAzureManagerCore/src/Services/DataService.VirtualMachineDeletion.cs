@@ -112,11 +112,11 @@ namespace Elnono.MobileAzureManager.Core.Services
             var deployment = tempDeploymentCache.FirstOrDefault(d => d.PrivatId == virtualMachine.DeploymentPrivateId);
             if (deployment == null)
             {
-                var tempDeployements = await GetDeploymentsAsync(virtualMachine.SubsriptionId, virtualMachine.CloudServiceName, false);
+                var loadedDeployments = await GetDeploymentsAsync(virtualMachine.SubsriptionId, virtualMachine.CloudServiceName, false);
 
                 // Deployments are appended, not replaced, so a service fetched again for a missing
                 // id adds duplicates that are harmless for the lookup.
-                tempDeploymentCache.AddRange(tempDeployements);
+                tempDeploymentCache.AddRange(loadedDeployments);
 
                 deployment = tempDeploymentCache.FirstOrDefault(d => d.PrivatId == virtualMachine.DeploymentPrivateId);
             }

@@ -53,14 +53,14 @@ namespace Elnono.MobileAzureManager.Core.Services
                 var resources = assembly.GetManifestResourceNames();
                 // Resources are found by suffix, ignoring case, so exactly one embedded resource
                 // may end with the file name. None or several raise an error.
-                var reses = resources.Where(x => x.EndsWith(filename, StringComparison.CurrentCultureIgnoreCase)).ToArray();
-                if (!reses.Any())
+                var matchingResources = resources.Where(x => x.EndsWith(filename, StringComparison.CurrentCultureIgnoreCase)).ToArray();
+                if (!matchingResources.Any())
                     throw new Exception(string.Format("Resource ending with {0} not found.", filename));
-                if (reses.Count() > 1)
+                if (matchingResources.Count() > 1)
                     throw new Exception(string.Format("Multiple resources ending with {0} found: {1}{2}", filename,
                         Environment.NewLine,
-                        string.Join(Environment.NewLine, reses)));
-                using (var stream = assembly.GetManifestResourceStream(reses.Single()))
+                        string.Join(Environment.NewLine, matchingResources)));
+                using (var stream = assembly.GetManifestResourceStream(matchingResources.Single()))
                 using (var reader = new StreamReader(stream))
                 using (var jsonReader = new JsonTextReader(reader))
                 {

@@ -6,7 +6,7 @@ namespace Elnono.MobileAzureManager.Core.Utils
 {
     public static class UniqueId
     {
-        private const string Seperator = ".";
+        private const string Separator = ".";
 
         // Dto<->UniqueId methods
 
@@ -17,9 +17,9 @@ namespace Elnono.MobileAzureManager.Core.Utils
 
             var id = string.Empty;
 
-            strings.ForEach(s => id += s + Seperator);
+            strings.ForEach(s => id += s + Separator);
 
-            return id.Substring(0, id.Length - Seperator.Length);
+            return id.Substring(0, id.Length - Separator.Length);
         }
 
         private static string[] Split(string uniqueId, int expectedNumberOfParts)
@@ -27,7 +27,7 @@ namespace Elnono.MobileAzureManager.Core.Utils
             if (string.IsNullOrEmpty(uniqueId))
                 throw new ArgumentException("uniqueId was null or empty!");
 
-            var parts = uniqueId.Split(new[] { Seperator }, StringSplitOptions.RemoveEmptyEntries);
+            var parts = uniqueId.Split(new[] { Separator }, StringSplitOptions.RemoveEmptyEntries);
             if (parts.Length != expectedNumberOfParts)
                 throw new ArgumentException(string.Format("uniqueId '{0}' had wrong format!", uniqueId));
 

@@ -879,17 +879,17 @@ namespace Elnono.MobileAzureManager.Core.ViewModels
 					continue;
 
 				_updateTaskCounter++;
-				IEnumerable<SelectableGroupCollection<string, TItem>.Group> pendingItemserGroups;
+				IEnumerable<SelectableGroupCollection<string, TItem>.Group> groupsToUpdate;
 				// With the counter at 1 or 2, only groups with a pending item are taken; at 3 the
 				// counter drops back to 0 and every non-empty group is taken.
 				if (_updateTaskCounter < 3)
 				{
-					pendingItemserGroups = Groups.Where(group => group.Any(IsPendingState));
+					groupsToUpdate = Groups.Where(group => group.Any(IsPendingState));
 				}
 				else
 				{
 					_updateTaskCounter = 0;
-					pendingItemserGroups = Groups.Where(g => g.Any());
+					groupsToUpdate = Groups.Where(g => g.Any());
 				}
 
 				// Cancellation is checked again before the pass, since navigation or close can
@@ -899,11 +899,11 @@ namespace Elnono.MobileAzureManager.Core.ViewModels
 
 				// The group list and each group's items are copied to arrays first, because a
 				// refresh may replace Groups or change a group while the awaits below are running.
-				var pendingItemserGroupsArray = pendingItemserGroups.ToArray();
-				foreach (var group in pendingItemserGroupsArray)
+				var groupsSnapshot = groupsToUpdate.ToArray();
+				foreach (var group in groupsSnapshot)
 				{
-					var itemses = group.ToArray();
-					foreach (var item in itemses)
+					var itemsSnapshot = group.ToArray();
+					foreach (var item in itemsSnapshot)
 					{
 						if (_cancellationTokenSource.IsCancellationRequested)
 							return;

@@ -208,13 +208,13 @@ namespace Elnono.MobileAzureManager.Core.ViewModels
 			}
 
 			var csTasks = new List<Task<IList<Deployment>>>();
-			foreach (Subscription temSub in Subscriptions)
+			foreach (Subscription subscription in Subscriptions)
 			{
-				if (temSub.CloudServices == null)
-					Logger.LogWarning("CloudServicesViewModel: UpdateAllItemsAsync - CloudServices of susbcription id {0} was null!", temSub.Id);
+				if (subscription.CloudServices == null)
+					Logger.LogWarning("CloudServicesViewModel: UpdateAllItemsAsync - CloudServices of susbcription id {0} was null!", subscription.Id);
 				else
-					foreach (CloudService temCs in temSub.CloudServices)
-						csTasks.Add(Task.Run(async () => await DataService.GetDeploymentsAsync(temSub.Id, temCs.Name, forceRefresh)));
+					foreach (CloudService cloudService in subscription.CloudServices)
+						csTasks.Add(Task.Run(async () => await DataService.GetDeploymentsAsync(subscription.Id, cloudService.Name, forceRefresh)));
 			}
 			// All deployments of every cloud service are fetched in parallel; one failing fetch
 			// faults the whole await.

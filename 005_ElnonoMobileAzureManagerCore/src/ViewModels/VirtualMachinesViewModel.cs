@@ -671,14 +671,14 @@ namespace Elnono.MobileAzureManager.Core.ViewModels
 					// Remove from old, add to new
 					invokeOnMainThreadAction = () =>
 					{
-						var newgroup = GetOrCreateGroup(Groups, item);
-						newgroup.AddOrdered(item, CompareVMsByRoleInstanceName);
-						newgroup.Price = newgroup.Sum(vm => vm.Price);
+						var newGroup = GetOrCreateGroup(Groups, item);
+						newGroup.AddOrdered(item, CompareVMsByRoleInstanceName);
+						newGroup.Price = newGroup.Sum(vm => vm.Price);
 						group.Remove(item);
 						if (group is MamVirtualMachineGroup)
 							((MamVirtualMachineGroup)group).Price = group.Sum(vm => vm.Price);
 						if (group.SelectedItems.Remove(item))
-							newgroup.SelectedItems.Add(item);
+							newGroup.SelectedItems.Add(item);
 						// An empty group is dropped so that the list never shows a group header
 						// with no VMs in it.
 						if (group.Count < 1)

@@ -372,32 +372,32 @@ namespace Elnono.MobileAzureManager.Core.ViewModels
 
         private object GetGroupByValue(AzureWebSite webSite)
         {
-            object groupeByValue;
+            object groupByValue;
 
             switch (SortedBy)
             {
                 case WebSitesListViewModelSortField.Location:
-                    groupeByValue = webSite.WebSpace.GeoRegion;
+                    groupByValue = webSite.WebSpace.GeoRegion;
                     break;
                 case WebSitesListViewModelSortField.Name:
                     // With Name sorting each app is its own key, so every group holds exactly one
                     // app and IsGroupHeaderVisible hides the headers.
-                    groupeByValue = webSite;
+                    groupByValue = webSite;
                     break;
                 case WebSitesListViewModelSortField.Status:
-                    groupeByValue = webSite.ModelStatus;
+                    groupByValue = webSite.ModelStatus;
                     break;
                 case WebSitesListViewModelSortField.Subscription:
-                    groupeByValue = webSite.WebSpace.Subscription;
+                    groupByValue = webSite.WebSpace.Subscription;
                     break;
                 default:
                     // The default key is a string, and GetModelGroupTitle's default branch turns
                     // it back into text through ToString.
-                    groupeByValue = string.Empty;
+                    groupByValue = string.Empty;
                     break;
             }
 
-            return groupeByValue;
+            return groupByValue;
         }
 
         private async Task StartOrStopWebSiteAsync(AzureWebSite webSite)

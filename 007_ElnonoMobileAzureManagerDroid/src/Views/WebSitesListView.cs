@@ -347,15 +347,15 @@ namespace Elnono.MobileAzureManager.Droid.Views
             // Index of the current sort key in SortSelection; if none matches, it ends equal to
             // the item count, so no choice is preselected. Example: with three keys and SortedBy
             // matching the second, the value is 1.
-            int iotaselectedItem = 0;
+            int selectedIndex = 0;
             foreach (var e in ViewModel.SortSelection)
             {
                 if (Equals(e.SortObject, ViewModel.SortedBy))
                     break;
-                iotaselectedItem++;
+                selectedIndex++;
             }
 
-            builder.SetSingleChoiceItems(ViewModel.SortSelection.Select(e => e.Title).ToArray(), iotaselectedItem,
+            builder.SetSingleChoiceItems(ViewModel.SortSelection.Select(e => e.Title).ToArray(), selectedIndex,
                 OnSortDialogClicked);
             _sortDialog = builder.Create();
             // Only the cancel button leaves the dialog, so the view model always receives either a

@@ -56,14 +56,14 @@ namespace Elnono.AppFactory.Framework.Droid.Providers
         static string GetResxString(string resFileNamespace, string key)
         {
             // load res namepaced with culture
-            var resManager = Type.GetType(String.Format("{0}_{1}", resFileNamespace, GetCulturePrefix()));
+            var resourceType = Type.GetType(String.Format("{0}_{1}", resFileNamespace, GetCulturePrefix()));
 
             // if resource manager still not found
-            if (resManager == null)
+            if (resourceType == null)
             {
                 // use default resource manager
-                resManager = Type.GetType(StringResNamespace);
-                if (resManager == null)
+                resourceType = Type.GetType(StringResNamespace);
+                if (resourceType == null)
                 {
                     Dalveno.Logger.LogError("DroidResourcesProvider: GetResxString - res-file '{0}' couldn not be loaded. For key '{1}' null was returned!", resFileNamespace, key);
                     return null;
@@ -71,11 +71,11 @@ namespace Elnono.AppFactory.Framework.Droid.Providers
 
             }
 
-            var rm = new ResourceManager(resManager);
+            var resourceManager = new ResourceManager(resourceType);
             // Only "CoreErrorMessages/" is stripped, e.g. "CoreErrorMessages/Timeout" becomes
             // "Timeout", while "Domain_" keys are looked up by their full name.
             var subKey = key.Replace("CoreErrorMessages/", "");
-            var str = rm.GetString(subKey);
+            var str = resourceManager.GetString(subKey);
             return str;
         }
 
