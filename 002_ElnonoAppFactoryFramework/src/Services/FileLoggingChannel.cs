@@ -103,9 +103,7 @@ namespace Elnono.AppFactory.Framework.Services
             if (!Enabled || Level > level)
                 return;
 
-            var taskId = Task.CurrentId != null
-                ? (int)Task.CurrentId
-                : 0; // Main-Thread has no ID
+            var taskId = Task.CurrentId ?? 0; // Main-Thread has no ID
 
             lock (_queue)
             {

@@ -480,7 +480,7 @@ namespace Elnono.MobileAzureManager.Core.Services
                     }
             }
 
-            return Task.FromResult((object)oldValue);
+            return Task.FromResult(oldValue);
         }
 
         /// <summary>
@@ -497,7 +497,7 @@ namespace Elnono.MobileAzureManager.Core.Services
                 item.Price = deployment.Price;
             }
 
-            return Task.FromResult((object)oldValue);
+            return Task.FromResult(oldValue);
         }
 
 

@@ -181,10 +181,9 @@ namespace Elnono.MobileAzureManager.Core.ViewModels
 		{
 			var deployment = await DataService.GetDeploymentAsync(item.SubscriptionId, item.CloudServiceName, item.PrivatId, forceRefresh);
 
-			var d = deployment;
 			// calculate price
-			d.Price = CalculateDeploymentPrice(d);
-			return d;
+			deployment.Price = CalculateDeploymentPrice(deployment);
+			return deployment;
 		}
 
 		double CalculateDeploymentPrice(Deployment deployment)

@@ -26,7 +26,7 @@ namespace Elnono.MobileAzureManager.Droid.Controls
         /// The context must be an MvxActionBarActivity; any other context gives null here and the
         /// constructor throws.
         /// </summary>
-        public SubscriptionSelectableListView(Context context, IAttributeSet attrs) : base(context, attrs, new SubscriptionMvxAdapter(context, (IMvxAndroidBindingContext)(context as MvxActionBarActivity).BindingContext))
+        public SubscriptionSelectableListView(Context context, IAttributeSet attrs) : base(context, attrs, new SubscriptionMvxAdapter(context, (context as MvxActionBarActivity).BindingContext))
         {
         }
 
@@ -54,7 +54,7 @@ namespace Elnono.MobileAzureManager.Droid.Controls
         /// The adapter gets the item layout and the ids of the check mark and radio mark views, so
         /// it can show either one depending on the selection mode.
         /// </summary>
-        public GroupSelectableListView(Context context, IAttributeSet attrs) : base(context, attrs, new SelectionModeMvxAdapter(context, (IMvxAndroidBindingContext)(context as MvxActionBarActivity).BindingContext, Resource.Layout.listitem_virtualmachine_selectable, Resource.Id.Select_VirtualMachine_ListItem_CheckMarkView, Resource.Id.Select_VirtualMachine_ListItem_RadioMarkView))
+        public GroupSelectableListView(Context context, IAttributeSet attrs) : base(context, attrs, new SelectionModeMvxAdapter(context, (context as MvxActionBarActivity).BindingContext, Resource.Layout.listitem_virtualmachine_selectable, Resource.Id.Select_VirtualMachine_ListItem_CheckMarkView, Resource.Id.Select_VirtualMachine_ListItem_RadioMarkView))
         {
         }
 

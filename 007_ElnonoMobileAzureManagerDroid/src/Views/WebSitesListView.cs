@@ -58,7 +58,7 @@ namespace Elnono.MobileAzureManager.Droid.Views
             SetContentView(Resource.Layout.WebSitesListActivityView);
             SetTitle(Resource.String.WebSitesList);
 
-            _adapter = new WebSitesListAdapter(this, (IMvxAndroidBindingContext) BindingContext);
+            _adapter = new WebSitesListAdapter(this, BindingContext);
             _listView = FindViewById<MvxListView>(Resource.Id.webSiteListView);
             _listView.Adapter = _adapter;
             _emptyListContainer = FindViewById<FrameLayout>(Resource.Id.noItemsContainer);

@@ -34,9 +34,7 @@ namespace Elnono.AppFactory.Framework.Droid.Providers
                 var id = context.Resources.GetIdentifier(key.Droid, "string", context.PackageName);
                 if (id != 0)
                 {
-                    var resString = context.Resources.GetString(id);
-
-                    return resString;
+                    return context.Resources.GetString(id);
                 }
                 Dalveno.Logger.LogError("DroidResourcesProvider No Id found for Resource-Key: {0}", key);
                 return key.Droid;
@@ -75,15 +73,13 @@ namespace Elnono.AppFactory.Framework.Droid.Providers
             // Only "CoreErrorMessages/" is stripped, e.g. "CoreErrorMessages/Timeout" becomes
             // "Timeout", while "Domain_" keys are looked up by their full name.
             var subKey = key.Replace("CoreErrorMessages/", "");
-            var str = resourceManager.GetString(subKey);
-            return str;
+            return resourceManager.GetString(subKey);
         }
 
         private static string GetCulturePrefix()
         {
             var context = Mvx.Resolve<IMvxAndroidGlobals>().ApplicationContext;
-            var prefix = context.Resources.Configuration.Locale.Language;
-            return prefix;
+            return context.Resources.Configuration.Locale.Language;
         }
 
         /// <summary>
