@@ -4,7 +4,7 @@
 # MAM_DEVICE_DATA: the phone's data folder (default ~/.mam-device); MAM_SERVER_LOG: the server's request log.
 set -euo pipefail
 cd "$(dirname "$0")"
-APP=007_ElnonoMobileAzureManagerDroid
+APP=Elnono.MobileAzureManager.Droid
 for project in $APP/Elnono.MobileAzureManager.Droid.csproj stubs/AzureManagement/AzureManagement.csproj stubs/Device/Device.csproj; do
   if ! out=$(dotnet build "$project" -nologo -v q -clp:ErrorsOnly 2>&1); then
     echo "$out" >&2

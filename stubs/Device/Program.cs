@@ -1,6 +1,6 @@
 // The host's part (stands in for the phone running the app): the console program. Loads the app's assembly (with the
 // app's folder as the installed package: its Resources/ and manifest), starts it and reads commands from stdin.
-// Usage: Device [path/to/App.dll]   (default: 007's build output beside this repository's stubs/)
+// Usage: Device [path/to/App.dll]   (default: Elnono.MobileAzureManager.Droid's build output beside this repository's stubs/)
 using System;
 using System.IO;
 using System.Reflection;
@@ -42,12 +42,12 @@ namespace Device
             return 0;
         }
 
-        // <repo>/stubs/Device/bin/<config>/<tfm>/ -> <repo>/007_.../bin/<config>/<tfm>/Elnono.MobileAzureManager.Droid.dll
+        // <repo>/stubs/Device/bin/<config>/<tfm>/ -> <repo>/Elnono.MobileAzureManager.Droid/bin/<config>/<tfm>/Elnono.MobileAzureManager.Droid.dll
         static string DefaultApp()
         {
             var bin = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
             var repo = bin.Parent.Parent.Parent.Parent.Parent.FullName;
-            return Path.Combine(repo, "007_ElnonoMobileAzureManagerDroid", "bin", bin.Parent.Name, bin.Name, "Elnono.MobileAzureManager.Droid.dll");
+            return Path.Combine(repo, "Elnono.MobileAzureManager.Droid", "bin", bin.Parent.Name, bin.Name, "Elnono.MobileAzureManager.Droid.dll");
         }
 
         // The app's own libraries lie beside it; its NuGet packages are found through its .deps.json in the package cache.
