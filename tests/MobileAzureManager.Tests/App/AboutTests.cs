@@ -11,7 +11,7 @@ using Xunit;
 
 namespace MobileAzureManager.Tests.App
 {
-    // The About screen and the licence around it (jobs J2, J25-J30): trial dialogs and version label, buying Pro,
+    // The About screen and the licence around it: trial dialogs and version label, buying Pro,
     // restoring purchases, vouchers, the tracking opt-out and the mail/browser/store links.
     [Collection("Mvx")]
     public class AboutTests

@@ -15,7 +15,7 @@ using static MobileAzureManager.Tests.App.VirtualMachinesTests;
 
 namespace MobileAzureManager.Tests.App
 {
-    // Cloud services (J11–J14): the deployments of the active subscriptions, start/stop, delete (Pro, open during the
+    // Cloud services: the deployments of the active subscriptions, start/stop, delete (Pro, open during the
     // trial) and a deployment's page, through the app against the Azure stand-in.
     [Collection("Mvx")]
     public class CloudServicesTests

@@ -7,7 +7,7 @@ using static MobileAzureManager.Tests.App.VirtualMachinesTests;
 
 namespace MobileAzureManager.Tests.App
 {
-    // VM groups (J20–J21, Pro): the groups list, a group's page and choosing VMs for a group, through the app against
+    // VM groups (Pro): the groups list, a group's page and choosing VMs for a group, through the app against
     // the Azure stand-in.
     [Collection("Mvx")]
     public class GroupsTests

@@ -28,7 +28,7 @@ namespace MobileAzureManager.Tests.App
             app.Until("subList SubscriptionSelectableListView rows=2");
         }
 
-        // J7: one row per subscription (name, status, admin) and one group per imported certificate; refresh shows what
+        // One row per subscription (name, status, admin) and one group per imported certificate; refresh shows what
         // the server tells now.
         [Fact]
         public void List_ShowsEachSubscriptionInItsCertificateGroup_AndRefreshReloadsIt()
@@ -52,7 +52,7 @@ namespace MobileAzureManager.Tests.App
             Assert.Contains("Dev subscription | Active | new@contoso.test", screen);
         }
 
-        // J8: in edit mode the selected subscriptions are removed after the confirmation, with their stored data; the
+        // In edit mode the selected subscriptions are removed after the confirmation, with their stored data; the
         // file's certificate stays while another of its subscriptions uses it. The overview follows.
         [Theory]
         [InlineData("row subList 0", 1)]
@@ -74,7 +74,7 @@ namespace MobileAzureManager.Tests.App
             Assert.Contains(left > 0 ? "usageLayout MvxListView rows=1" : "No active subscription", app.Run("up"));
         }
 
-        // J9: choosing another certificate's group locks all other subscriptions after the confirmation and closes the
+        // Choosing another certificate's group locks all other subscriptions after the confirmation and closes the
         // app; started again, the locked ones are kept out of the Azure calls and listed last. Cancel changes nothing.
         [Theory]
         [InlineData("OK")]
@@ -125,7 +125,7 @@ namespace MobileAzureManager.Tests.App
             return Convert.ToBase64String(cert.Export(X509ContentType.Pfx));
         }
 
-        // J10: a subscription the server refuses (403, here: no longer there) offers to delete it: Delete removes it,
+        // A subscription the server refuses (403, here: no longer there) offers to delete it: Delete removes it,
         // "No, cancel" keeps it stored. Either way the list shows only the subscriptions that loaded.
         [Theory]
         [InlineData("Delete", false)]
@@ -145,7 +145,7 @@ namespace MobileAzureManager.Tests.App
             Assert.Equal(kept, Storage.GetSubscriptionIds().Contains(Test));
         }
 
-        // J4: "Add subscription" opens the sign-in page of MAM_SIGNIN_URL; its link to the publish settings is
+        // "Add subscription" opens the sign-in page of MAM_SIGNIN_URL; its link to the publish settings is
         // intercepted, the file downloaded with the page's cookies and imported, and the screen closes.
         [Fact]
         public void AddBySigningIn_ImportsThePublishSettings_AndClosesTheScreen()

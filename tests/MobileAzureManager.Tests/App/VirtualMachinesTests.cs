@@ -12,7 +12,7 @@ using Xunit;
 
 namespace MobileAzureManager.Tests.App
 {
-    // Virtual machines (J15–J19): the list of the active subscriptions' VMs and its grouping, start/stop, delete (Pro),
+    // Virtual machines: the list of the active subscriptions' VMs and its grouping, start/stop, delete (Pro),
     // a VM's page and assigning it a group, through the app against the Azure stand-in.
     [Collection("Mvx")]
     public class VirtualMachinesTests
