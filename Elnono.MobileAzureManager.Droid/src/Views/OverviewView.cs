@@ -134,12 +134,7 @@ namespace Elnono.MobileAzureManager.Droid.Views
             {
                 fileContents = System.IO.File.ReadAllText(Intent.Data.Path);
             }
-            catch (System.IO.IOException)
-            {
-                Dalveno.Logger.LogVerbose("Publishsettings file could not be read.");
-                return;
-            }
-            catch (System.UnauthorizedAccessException)
+            catch (System.Exception exception) when (exception is System.IO.IOException || exception is System.UnauthorizedAccessException)
             {
                 Dalveno.Logger.LogVerbose("Publishsettings file could not be read.");
                 return;
