@@ -56,8 +56,9 @@ namespace Elnono.MobileAzureManager.Core.Services
 
         public async Task<AzureSubscription> GetSubscriptionAsync(string subscriptionId)
         {
-            // The in-memory cache is checked first. Storage is the fallback, and null is returned
-            // when neither knows the id.
+            // The in-memory cache is checked first, filled from storage as for the active list if it
+            // is empty. Storage is the fallback, and null is returned when neither knows the id.
+            await this.LoadSubscriptionsAsync();
             var subscription = _subscriptions.FirstOrDefault(s => s.Id == subscriptionId);
             if (subscription != null)
                 return subscription;
@@ -68,7 +69,7 @@ namespace Elnono.MobileAzureManager.Core.Services
 
         private async Task LoadSubscriptionsAsync()
         {
-            using (SemaphoreSlimReleaser.Create(_subscriptions.Semaphore))
+            using (await SemaphoreSlimReleaser.CreateAsync(_subscriptions.Semaphore))
             {
                 if (_subscriptions.Count == 0)
                 {
@@ -101,7 +102,8 @@ namespace Elnono.MobileAzureManager.Core.Services
         private async Task<ICertificate> GetCertificateAsync(string subscriptionId)
         {
             // Certificates are cached by storage key, not subscription id. Subscriptions sharing a
-            // key get the same instance, and the store is read once per key.
+            // key get the same instance, and the store is read once per key; lookups of a new key
+            // that overlap each read it, and the last one read is kept.
             var key = this._localStorageProvider.LoadCertificateKeyForSubscription(subscriptionId);
             if (this._certificates.ContainsKey(key))
             {
@@ -110,7 +112,7 @@ namespace Elnono.MobileAzureManager.Core.Services
             else
             {
                 var certificate = await this._certificateManager.LoadCertFromStoreAsync(key);
-                this._certificates.Add(key, certificate);
+                this._certificates[key] = certificate;
                 return certificate;
             }
         }
