@@ -31,8 +31,8 @@ namespace Elnono.MobileAzureManager.Droid.Views
     {
         private MvxListView _listView;
         /// <summary>
-        /// Set only at the end of OnCreate; until then mode changes are ignored because menu items,
-        /// dialog and containers may not be ready.
+        /// Set only once the options menu is created; until then mode changes are ignored because
+        /// menu items, dialog and containers may not be ready.
         /// </summary>
         private bool _viewModelModeUnlocked;
         private bool _isStatusBindingUnlocked;
@@ -78,7 +78,6 @@ namespace Elnono.MobileAzureManager.Droid.Views
                 _emptyListContainer.Visibility = ViewStates.Visible;
                 _listViewContainer.Visibility = ViewStates.Gone;
             }
-            _viewModelModeUnlocked = true;
         }
 
         protected override void OnPostCreate(Bundle savedInstanceState)
@@ -94,8 +93,9 @@ namespace Elnono.MobileAzureManager.Droid.Views
             MenuInflater.Inflate(Resource.Menu.webSitesListMenu, menu);
             _menuItemSort = menu.FindItem(Resource.Id.miSort);
             _menuItemEdit = menu.FindItem(Resource.Id.miEdit);
+            _viewModelModeUnlocked = true;
             // An empty list can be found before the menu exists; its mode could not be shown then (no menu items yet).
-            if (_viewModelModeUnlocked && ViewModel.IsInEmptyListMode) ActivateEmptyListMode();
+            if (ViewModel.IsInEmptyListMode) ActivateEmptyListMode();
         }
 
         public override bool OnOptionsItemSelected(IMenuItem item)

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -52,8 +53,15 @@ namespace MobileAzureManager.Tests.App
             using var app = new AppFixture();
             app.Server.State.PageSize = 1;
             AddSite(app, 0, "northeuropewebspace", "North Europe", "contoso-api", "Running");
+            // The screen's mode reaches it before its menu does; the binding would log what that breaks.
+            var log = new StringWriter();
+            var listener = new TextWriterTraceListener(log);
+            Trace.Listeners.Add(listener);
 
             var screen = OpenWebApps(app, "contoso-api");
+
+            Trace.Listeners.Remove(listener);
+            Assert.DoesNotContain("WebSitesListView.Activate", log.ToString());
 
             Assert.Contains("webSiteListView MvxListView rows=3", screen);
             Assert.Contains("[0] contoso-api | Running | contoso-api.azurewebsites.net | North Europe | Start/Stop | Delete", screen);
