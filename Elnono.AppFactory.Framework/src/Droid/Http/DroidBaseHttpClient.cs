@@ -194,9 +194,12 @@ namespace Elnono.AppFactory.Framework.Droid.Http
 
           using (cancellationTokenSource.Token.Register(() => webRequest.Abort()))
           {
-            var webResponse = await webRequest.GetResponseAsync().ConfigureAwait(false);
-            cancellationTokenSource.Token.ThrowIfCancellationRequested();
-            if (requestInvoker != null) await requestInvoker.InvokeAfterReceivedAsync(webResponse).ConfigureAwait(false);
+            // Disposed when the checks are done, so the connection is released.
+            using (var webResponse = await webRequest.GetResponseAsync().ConfigureAwait(false))
+            {
+              cancellationTokenSource.Token.ThrowIfCancellationRequested();
+              if (requestInvoker != null) await requestInvoker.InvokeAfterReceivedAsync(webResponse).ConfigureAwait(false);
+            }
           }
         }
       }
@@ -252,8 +255,10 @@ namespace Elnono.AppFactory.Framework.Droid.Http
       var response = webException.Response as HttpWebResponse;
       if (response != null) 
       {
-        // Check Status code
-        switch (response.StatusCode) 
+        // Check Status code; the error response is closed first, since the code is all that is read.
+        var statusCode = response.StatusCode;
+        response.Close();
+        switch (statusCode) 
         {
           // These codes fall through to the generic Unknown failure below.
           case HttpStatusCode.PaymentRequired:	    // 402

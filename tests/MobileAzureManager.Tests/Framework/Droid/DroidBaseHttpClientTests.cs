@@ -64,6 +64,7 @@ namespace MobileAzureManager.Tests.Framework.Droid
         private sealed class RecordingInvoker : IHttpRequestInvoker
         {
             public object Request, Response;
+            public HttpStatusCode ResponseStatus;
 
             public Task InvokeBeforeSendAsync(object webRequest)
             {
@@ -74,6 +75,8 @@ namespace MobileAzureManager.Tests.Framework.Droid
             public Task InvokeAfterReceivedAsync(object webResponse)
             {
                 Response = webResponse;
+                // Read while the client holds the response open; it closes the response afterwards.
+                ResponseStatus = ((HttpWebResponse)webResponse).StatusCode;
                 return Task.CompletedTask;
             }
         }
@@ -85,7 +88,8 @@ namespace MobileAzureManager.Tests.Framework.Droid
             await Client().DeleteAsync(new Uri(_baseUrl + "status/202"), invoker);
 
             Assert.Equal("DELETE", ((HttpWebRequest)invoker.Request).Method);
-            Assert.Equal(HttpStatusCode.Accepted, ((HttpWebResponse)invoker.Response).StatusCode);
+            Assert.Equal(HttpStatusCode.Accepted, invoker.ResponseStatus);
+            Assert.Throws<ObjectDisposedException>(() => ((HttpWebResponse)invoker.Response).StatusCode);
             Assert.Equal(new[] { "DELETE" }, _methods);
         }
 
