@@ -366,8 +366,7 @@ namespace Elnono.MobileAzureManager.Core.Models
                 hashCode = (hashCode * 397) ^ (Location != null ? Location.GetHashCode() : 0);
                 hashCode = (hashCode * 397) ^ (OperatingSystem != null ? OperatingSystem.GetHashCode() : 0);
                 hashCode = (hashCode * 397) ^ (SourceImageName != null ? SourceImageName.GetHashCode() : 0);
-                // Endpoints contributes its reference hash, not a hash of its contents.
-                hashCode = (hashCode * 397) ^ (Endpoints != null ? Endpoints.GetHashCode() : 0);
+                // Endpoints are left out, as Equals leaves them out.
                 return hashCode;
             }
         }
