@@ -125,6 +125,9 @@ namespace Elnono.MobileAzureManager.Core.Services
                             }
 
 #if UNBUILT // per-service detail reload: ICloudDataProvider has no single-cloud-service call, and the list call above already attaches the services
+                            // The detail tasks are awaited below, so the list is returned once every swap is done and
+                            // their failures reach the catch around the subscriptions' tasks.
+                            var getCloudServiceDetailsTasks = new List<Task>();
                             foreach (CloudService cloudService in result)
                             {
                                
@@ -143,9 +146,10 @@ namespace Elnono.MobileAzureManager.Core.Services
 
                                 });
                                 
-                                
+                                getCloudServiceDetailsTasks.Add(getCloudServiceDetailsTask);
 
                             }
+                            await Task.WhenAll(getCloudServiceDetailsTasks);
 #endif
                         });
 
